@@ -1,0 +1,23 @@
+using System.IO;
+using System.Reflection;
+using System.Windows;
+
+namespace Lanletec.Core.Client.AdministrativeConsole.Views
+{
+	public partial class ThirdPartyLicensesView
+	{
+		public ThirdPartyLicensesView()
+		{
+			InitializeComponent();
+
+			Loaded += OnLoaded;
+		}
+		private void OnLoaded(object sender, RoutedEventArgs routedEventArgs)
+		{
+			// Licenses.html is expected next to the executing assembly, not in the working
+			// directory.
+			string currentDirectory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+			Licenses.Navigate(currentDirectory + "\\Licenses.html");
+		}
+	}
+}
