@@ -13,6 +13,7 @@ using Lanletec.Core.Common;
 using Lanletec.Core.Interchange.AD;
 using Lanletec.Core.Internal;
 using Lanletec.Core.Internal.AD;
+using IAdManager = Lanletec.Core.Internal.AD.IAdManager;
 using Lanletec.Core.Internal.Managers;
 using Lanletec.Core.Internal.Tasks;
 using Lanletec.Core.Server;

@@ -1,15 +1,20 @@
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 
 namespace Lanletec.Core
 {
     /// <summary>
-    /// The result of one connection attempt per server. Callers lock the holder while the lists are
-    /// being filled.
+    /// The result of one connection attempt per server. Keeps live and broken connections apart;
+    /// the concurrent bags allow adding from several threads without locking.
     /// </summary>
     public class ConnectionsHolder
     {
-        public ICollection<ConnectionContext> LiveConnections = new List<ConnectionContext>();
+        public ConnectionsHolder()
+        {
+            LiveConnections = new ConcurrentBag<ConnectionContext>();
+            BrokenConnections = new ConcurrentBag<BrokenConnectionContext>();
+        }
 
-        public ICollection<BrokenConnectionContext> BrokenConnections = new List<BrokenConnectionContext>();
+        public ConcurrentBag<ConnectionContext> LiveConnections { get; set; }
+        public ConcurrentBag<BrokenConnectionContext> BrokenConnections { get; set; }
     }
 }

@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using NLog;
 using RestSharp;
+using RestSharp.Authenticators;
 using System;
 using System.Collections.Generic;
 using System.Net;

@@ -8,6 +8,7 @@ using Lanletec.Core.Interchange;
 using Lanletec.Core.Interchange.AD;
 using Lanletec.Core.Interchange.Principals;
 using Lanletec.Core.Internal.AD;
+using IAdManager = Lanletec.Core.Internal.AD.IAdManager;
 using Group = Lanletec.Core.Interchange.AD.Group;
 using User = Lanletec.Core.Interchange.AD.User;
 
@@ -46,7 +47,7 @@ namespace Lanletec.Core
         {
             string computer = GetComputerNameByIp(ip);
             // A name that could not be resolved stays null instead of being shortened.
-            return computer == null ? computer : Utils.GetShortComputerName(computer);
+            return computer == null ? computer : Common.Utils.GetShortComputerName(computer);
         }
 
         public string GetComputerNameByIp(string ip)

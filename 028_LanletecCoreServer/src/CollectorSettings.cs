@@ -1,4 +1,3 @@
-using CysaNor.Core.Common;
 using System;
 
 namespace Lanletec.Core.Server

@@ -32,6 +32,12 @@ namespace Lanletec.Core.Internal.AD
     {
         Gc,
         AllDomains,
-        AllDcs
+        AllDcs,
+        // Names the callers use for the same methods.
+        GC = Gc,
+        Domain = AllDomains,
+        Domains = AllDomains,
+        Dc = AllDcs,
+        Dcs = AllDcs
     }
 }

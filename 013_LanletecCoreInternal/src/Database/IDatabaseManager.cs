@@ -4,6 +4,8 @@ using Lanletec.Core.Interchange.Configuration;
 using Lanletec.Core.Interchange.Events;
 using Lanletec.Core.Interchange.EventSources;
 using Lanletec.Core.Internal.Events;
+using DcLogonEvent = Lanletec.Core.Internal.Events.DcLogonEvent;
+using ObjectAccessEvent = Lanletec.Core.Internal.Events.ObjectAccessEvent;
 
 namespace Lanletec.Core.Internal.Database
 {

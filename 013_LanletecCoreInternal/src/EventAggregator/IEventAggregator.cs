@@ -29,6 +29,12 @@ namespace Lanletec.Core.Internal.EventAggregator
         void Unsubscribe(object subscriber);
 
         /// <summary>
+        ///     Publishes a message on the current thread.
+        /// </summary>
+        /// <param name="message">The message instance.</param>
+        void Publish(object message);
+
+        /// <summary>
         ///     Publishes a message.
         /// </summary>
         /// <param name="message">The message instance.</param>

@@ -5,6 +5,13 @@ namespace Lanletec.Core.Internal.EventAggregator
     #endregion
 
     /// <summary>
+    ///     A marker for the instances that handle messages.
+    /// </summary>
+    public interface IHandler
+    {
+    }
+
+    /// <summary>
     ///     Denotes a class which can handle a particular type of message.
     /// </summary>
     /// <typeparam name="TMessage">The type of message to handle.</typeparam>
