@@ -23,6 +23,11 @@ namespace Lanletec.Core
             configurator.Configure(_kernel);
         }
 
+        public static void Configure<T>(T configurator) where T : IConfigurator
+        {
+            configurator.Configure(_kernel);
+        }
+
         public static IKernel GetKernel()
         {
             return _kernel;
@@ -31,6 +36,14 @@ namespace Lanletec.Core
         public static T Get<T>()
         {
             return _kernel.Get<T>();
+        }
+
+        /// <summary>
+        /// Resolves the binding registered under the given name.
+        /// </summary>
+        public static T Resolve<T>(string name)
+        {
+            return _kernel.Get<T>(name);
         }
 
         public static object Get(Type service)

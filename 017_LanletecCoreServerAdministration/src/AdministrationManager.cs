@@ -9,7 +9,6 @@ using System.Web.Http.SelfHost.Channels;
 using Newtonsoft.Json;
 using NLog;
 using Lanletec.Core.Internal;
-using Lanletec.Core.Server.SettingsManager;
 
 namespace Lanletec.Core.Server.Administration
 {

@@ -251,7 +251,7 @@ namespace CysaNor.Core.Server
         /// </summary>
         bool CheckLoggingEnabled(string fileName)
         {
-            var path = System.IO.Path.Combine(Utils.GetAssemblyLocation(),
+            var path = System.IO.Path.Combine(Lanletec.Core.Common.Utils.GetAssemblyLocation(),
                 fileName);
             var loggers = GetLoggers(GetXmlDocument(path));
 
@@ -264,7 +264,7 @@ namespace CysaNor.Core.Server
 
         void SetLoggingEnabled(string fileName, bool enabled)
         { 
-            var path = System.IO.Path.Combine(Utils.GetAssemblyLocation(),
+            var path = System.IO.Path.Combine(Lanletec.Core.Common.Utils.GetAssemblyLocation(),
                 fileName);
 
             var xmlDoc = GetXmlDocument(path);

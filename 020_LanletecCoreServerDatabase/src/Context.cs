@@ -24,7 +24,7 @@ namespace Lanletec.Core.Server.Database
 
     public System.Data.Entity.DbSet<FsObject> FsObjectsConfiguration { get; set; }
 
-    public System.Data.Entity.DbSet<Configuration> Configurations { get; set; }
+    public System.Data.Entity.DbSet<Persistent.Configuration> Configurations { get; set; }
 
     public System.Data.Entity.DbSet<LicenseInfo> Licenses { get; set; }
 
@@ -40,7 +40,7 @@ namespace Lanletec.Core.Server.Database
 
       modelBuilder.Entity<FsObject>().ToTable("FileSystemObjectsConfiguration");
 
-      modelBuilder.Entity<Configuration>().ToTable("Configuration");
+      modelBuilder.Entity<Persistent.Configuration>().ToTable("Configuration");
 
       modelBuilder.Entity<LicenseInfo>().ToTable("Licenses");
 

@@ -10,7 +10,6 @@ using Lanletec.Core.Internal.EventSources;
 using Lanletec.Core.Internal.Managers;
 using Lanletec.Core.Interchange.EventSources;
 using Lanletec.Core.Interchange.License;
-using Lanletec.Core.IoC;
 
 namespace Lanletec.Core.Server.EventCollectors
 {

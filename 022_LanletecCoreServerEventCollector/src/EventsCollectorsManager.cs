@@ -7,7 +7,6 @@ using Lanletec.Core.Internal.Database;
 using Lanletec.Core.Internal.EventCollectors;
 using Lanletec.Core.Internal.EventSources;
 using Lanletec.Core.Interchange.EventSources;
-using Lanletec.Core.IoC;
 
 namespace Lanletec.Core.Server.EventCollectors
 {

@@ -215,7 +215,7 @@ namespace CysaNor.Core.Server.EventCollectors
         private void SetCredentials()
         {
             if (string.IsNullOrEmpty(_domain))
-                _domain = Utils.GetAccountDomain(_settingsManager.AdminName);
+                _domain = Lanletec.Core.Common.Utils.GetAccountDomain(_settingsManager.AdminName);
 
             if (string.IsNullOrEmpty(_domain))
             {
@@ -224,7 +224,7 @@ namespace CysaNor.Core.Server.EventCollectors
             }
 
             if (string.IsNullOrEmpty(_usename))
-                _usename = Utils.GetAccountName(_settingsManager.AdminName);
+                _usename = Lanletec.Core.Common.Utils.GetAccountName(_settingsManager.AdminName);
         }
 
         /// <summary>

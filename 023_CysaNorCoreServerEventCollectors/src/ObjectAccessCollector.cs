@@ -63,7 +63,7 @@ namespace CysaNor.Core.Server.EventCollectors
             string domain = ev.AccountDomain;
             // NetBIOS domain names are swapped for the DNS name when one is known, otherwise kept
             // as is.
-            if (Utils.IsNetbiosDomainName(domain))
+            if (Lanletec.Core.Common.Utils.IsNetbiosDomainName(domain))
             {
                 var fullDomainName = _principalsManager.GetDnsDomainNameByNetbios(domain);
                 if (fullDomainName != null)

@@ -70,7 +70,7 @@ namespace Lanletec.Core.Server
                 // storage use one form of the name.
                 name = computer.Name;
 
-                if (Utils.IsDc(computer.UserAccountControl))
+                if (Common.Utils.IsDc(computer.UserAccountControl))
                 {
                     Logger.Debug("Computer '{0}' marked as DC", name);
                     roles = Interchange.EventSources.EventSourceRoles.DomainController;
@@ -108,7 +108,7 @@ namespace Lanletec.Core.Server
         {
             try
             {
-                Utils.ForEach(_databaseManager.GetEventSourceIds(), Update);
+                Common.Utils.ForEach(_databaseManager.GetEventSourceIds(), Update);
             }
             catch (Exception e)
             {
@@ -131,7 +131,7 @@ namespace Lanletec.Core.Server
                 if (computer == null)
                     return;
 
-                if (Utils.IsDc(computer.UserAccountControl))
+                if (Common.Utils.IsDc(computer.UserAccountControl))
                 {
                     eventSource.Roles = Interchange.EventSources.EventSourceRoles.DomainController;
                     Logger.Debug("Computer '{0}' marked as DC", eventSource.Name);

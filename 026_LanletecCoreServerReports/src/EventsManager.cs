@@ -5,10 +5,8 @@ using System.Threading.Tasks;
 using Lanletec.Core.Common;
 using Lanletec.Core.Internal.Database;
 using Lanletec.Core.Internal.Events;
-using Lanletec.Core.Internal.Exceptions;
 using Lanletec.Core.Internal.Reports;
 using Lanletec.Core.Interchange.Events;
-using Lanletec.Core.Server.Wcf.ReportsManager.Helpers;
 using System.Collections.Concurrent;
 
 namespace Lanletec.Core.Server.Reports

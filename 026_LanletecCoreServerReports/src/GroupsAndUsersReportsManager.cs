@@ -8,6 +8,7 @@ using Lanletec.Core.Common;
 using Lanletec.Core.Interchange.AD;
 using Lanletec.Core.Interchange.License;
 using Lanletec.Core.Internal.AD;
+using IAdManager = Lanletec.Core.Internal.AD.IAdManager;
 using Lanletec.Core.Internal.Managers;
 using Lanletec.Core.Internal.Reports;
 using Lanletec.Core.Interchange.Reports;

@@ -54,7 +54,7 @@ namespace Lanletec.Core.Server
         private void InitializeComponent()
         {
             components = new Container();
-            ServiceName = "Lanletec Project";
+            ServiceName = "Lanletec Server";
         }
     }
 }

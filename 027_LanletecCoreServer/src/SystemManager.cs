@@ -24,7 +24,7 @@ namespace Lanletec.Core.Server
 
         public void Start()
         {
-            Logger.Debug(Utils.GetLoggerHeader);
+            Logger.Debug(Common.Utils.GetLoggerHeader);
             Logger.Debug("Trying to load configuration");
             // The configurator is registered before anything else is resolved from the container.
             Lanletec.Core.IoC.Configure<IConfigurator>(new Configurator());

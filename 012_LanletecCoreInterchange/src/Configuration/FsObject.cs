@@ -9,7 +9,9 @@ namespace Lanletec.Core.Interchange.Configuration
     {
         None,
         Verified,
-        Error
+        Error,
+        // The name the callers use for the same state.
+        Failed = Error
     }
 
     /// <summary>

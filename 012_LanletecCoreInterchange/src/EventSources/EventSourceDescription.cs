@@ -34,7 +34,12 @@ namespace Lanletec.Core.Interchange.EventSources
 
         Workstation,
 
-        DomainController
+        DomainController,
+
+        // Names the callers use for the same roles.
+        Unknown = None,
+        Computer = Workstation,
+        AuthenticationServer = DomainController
     }
 
     /// <summary>

@@ -6,7 +6,10 @@ namespace Lanletec.Core.Interchange.License
     {
         Trial,
 
-        Standard
+        Standard,
+
+        // Names the callers use for the same types.
+        Demo = Trial
     }
 
     public enum LicenseState
@@ -15,7 +18,11 @@ namespace Lanletec.Core.Interchange.License
 
         Expired,
 
-        Error
+        Error,
+
+        // Names the callers use for the same states.
+        Valid = Normal,
+        Invalid = Error
     }
 
     /// <summary>

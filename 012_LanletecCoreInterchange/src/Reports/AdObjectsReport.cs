@@ -6,7 +6,10 @@ namespace Lanletec.Core.Interchange.Reports
     public enum ObjectsType
     {
         Users,
-        Groups
+        Groups,
+        // Names the callers use for the same types.
+        User = Users,
+        Group = Groups
     }
 
     public enum State
@@ -17,7 +20,11 @@ namespace Lanletec.Core.Interchange.Reports
 
         InProgress,
 
-        Error
+        Error,
+
+        // Names the callers use for the same states.
+        Running = InProgress,
+        Failed = Error
     }
 
     public enum Type

@@ -65,8 +65,8 @@ namespace Lanletec.Core.Internal.Database
         /// </summary>
         long GetFsObjectsCount(string server, string path, ObjectTypes? type, string localpath, FsObjectStates? state);
 
-        IEnumerable<FsObject> GetFsObjects(string server, string path, ObjectTypes? type, string localpath,
-            FsObjectStates? state, int skip, int take);
+        IEnumerable<FsObject> GetFsObjects(string server, string path = null, ObjectTypes? type = null, string localpath = null,
+            FsObjectStates? state = null, int skip = 0, int take = int.MaxValue);
 
         void AddFsObject(long id, string server, string path, string localPath, ObjectTypes type, int auditRights);
         void DeleteFsObject(long id);

@@ -32,7 +32,7 @@ namespace Lanletec.Core.Internal.Managers
         /// <returns>
         ///     The System.String.
         /// </returns>
-        string Export<T>(T item, bool addHeaders = true, string[] include = null, string[] exclude = null);
+        string Export<T>(T item, bool addHeaders = true, string[] include = null, params string[] exclude);
 
         /// <summary>
         ///     The export all.

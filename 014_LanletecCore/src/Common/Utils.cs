@@ -59,21 +59,31 @@ namespace Lanletec.Core.Common
         }
 
         /// <summary>
-        /// Returns the section as T; a section read through a Configuration object comes back as a
-        /// plain ConfigurationSection, whose raw XML is then read by the name/value handler.
+        /// Returns the section as T. A section read through a Configuration object comes back as
+        /// an AppSettingsSection, whose settings fill the collection, or, for a section of a
+        /// legacy handler, as a plain section whose raw XML that handler reads.
         /// </summary>
         public static T GetAs<T>(object section) where T : class
         {
-            var result = section as T;
             var configurationSection = section as ConfigurationSection;
-            if (result != null || configurationSection == null || typeof(T) != typeof(NameValueCollection))
+            if (configurationSection == null || typeof(T) != typeof(NameValueCollection))
             {
-                return result;
+                return section as T;
+            }
+            var result = new NameValueCollection();
+            var appSettings = section as AppSettingsSection;
+            if (appSettings != null)
+            {
+                foreach (KeyValueConfigurationElement setting in appSettings.Settings)
+                {
+                    result[setting.Key] = setting.Value;
+                }
+                return result as T;
             }
             var xml = configurationSection.SectionInformation.GetRawXml();
             if (string.IsNullOrEmpty(xml))
             {
-                return new NameValueCollection() as T;
+                return result as T;
             }
             var document = new XmlDocument();
             document.LoadXml(xml);

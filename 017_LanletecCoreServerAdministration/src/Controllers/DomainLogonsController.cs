@@ -3,6 +3,7 @@ using System.Web.Http;
 using NLog;
 using Lanletec.Core.Interchange.Events;
 using Lanletec.Core.Internal.Events;
+using DcLogonEvent = Lanletec.Core.Interchange.Events.DcLogonEvent;
 
 namespace Lanletec.Core.Server.Administration.Controllers
 {

@@ -3,6 +3,7 @@ using System.Web.Http;
 using NLog;
 using Lanletec.Core.Interchange.Events;
 using Lanletec.Core.Internal.Events;
+using ObjectAccessEvent = Lanletec.Core.Interchange.Events.ObjectAccessEvent;
 
 namespace Lanletec.Core.Server.Administration.Controllers
 {

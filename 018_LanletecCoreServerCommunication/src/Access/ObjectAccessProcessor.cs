@@ -113,14 +113,14 @@ namespace Lanletec.Core.Server.Communication.Access
         {
             // Each check queries the database for the server's tracked folders; with no folders
             // listed, every event is dropped.
-            return _databaseManager.GetFsObjects(accessEvent.Server).Any(x => Utils.CheckPathContainsFolder(accessEvent.Name, x.LocalPath));
+            return _databaseManager.GetFsObjects(accessEvent.Server).Any(x => Common.Utils.CheckPathContainsFolder(accessEvent.Name, x.LocalPath));
         }
 
         private bool IsExcluded(ObjectAccessEvent accessEvent)
         {
             // Blank exclude entries are skipped, and entries are trimmed and matched
             // case-insensitively anywhere in the event name.
-            return _collectorSettings.Excludes.Any(x => !String.IsNullOrEmpty(x) && Utils.Contains(accessEvent.Name, x.Trim(), StringComparison.OrdinalIgnoreCase));
+            return _collectorSettings.Excludes.Any(x => !String.IsNullOrEmpty(x) && Common.Utils.Contains(accessEvent.Name, x.Trim(), StringComparison.OrdinalIgnoreCase));
         }
 
         #endregion

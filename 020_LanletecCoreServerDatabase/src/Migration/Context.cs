@@ -13,10 +13,10 @@ namespace Lanletec.Core.Server.Database.Migration
         {
             // A null initializer stops Entity Framework from creating or checking the schema, so
             // the manual migrations stay in charge.
-            Database.SetInitializer<Context>(null);
+            System.Data.Entity.Database.SetInitializer<Context>(null);
         }
 
-        public DbSet<Configuration> Configurations { get; set; }
+        public DbSet<Persistent.Configuration> Configurations { get; set; }
 
         protected override void OnModelCreating(DbModelBuilder modelBuilder)
         {

@@ -9,10 +9,10 @@ namespace Lanletec.Core.Server.Database.Migration
         {
             // A null initializer stops Entity Framework from creating or checking the schema;
             // MigrationManager upgrades it instead.
-            Database.SetInitializer<MigrationContext>(null);
+            System.Data.Entity.Database.SetInitializer<MigrationContext>(null);
         }
 
-        public DbSet<Configuration> Configurations { get; set; }
+        public DbSet<Persistent.Configuration> Configurations { get; set; }
 
         protected override void OnModelCreating(DbModelBuilder modelBuilder)
         {

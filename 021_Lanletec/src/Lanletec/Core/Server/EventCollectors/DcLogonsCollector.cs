@@ -12,6 +12,8 @@ namespace Lanletec.Core.Server.EventCollectors
     using Lanletec.Core.Internal.Database;
     using Lanletec.Core.Internal.Events;
     using Lanletec.Core.Internal.Managers;
+    using DcLogonEvent = Lanletec.Core.Internal.Events.DcLogonEvent;
+    using EventBase = Lanletec.Core.Internal.Events.EventBase;
 
     public class DcLogonsCollector : EventsCollector
     {

@@ -1,0 +1,17 @@
+#!/usr/bin/env bash
+# One-time setup of this machine for running the server under Mono (as root):
+# a certificate for https://localhost:PORT/, registered for the admin API port and trusted by
+# the user's certificate store. On Windows the same is done by binding a certificate to the port
+# (netsh http add sslcert).
+set -e
+cd "$(dirname "$0")"
+port=${1:-$(sed -n 's/.*key="Port" value="\([0-9]*\)".*/\1/p' 027_LanletecCoreServer/App.config)}
+dir=$(mktemp -d)
+makecert -r -n "CN=localhost" -sv "$dir/localhost.pvk" -eku 1.3.6.1.5.5.7.3.1 "$dir/localhost.cer" >/dev/null
+httpcfg -del -port "$port" >/dev/null 2>&1 || true
+httpcfg -add -port "$port" -cert "$dir/localhost.cer" -pvk "$dir/localhost.pvk"
+openssl x509 -inform DER -in "$dir/localhost.cer" -out "$dir/localhost.pem"
+cert-sync --user "$dir/localhost.pem" >/dev/null
+cp "$dir/localhost.pem" build/localhost-$port.pem 2>/dev/null || { mkdir -p build && cp "$dir/localhost.pem" build/localhost-$port.pem; }
+rm -rf "$dir"
+echo "certificate for https://localhost:$port/ registered (build/localhost-$port.pem)"
