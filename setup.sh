@@ -1,8 +1,10 @@
 #!/usr/bin/env bash
 # One-time setup of this machine for running the server under Mono (as root):
-# a certificate for https://localhost:PORT/, registered for the admin API port and trusted by
-# the user's certificate store. On Windows the same is done by binding a certificate to the port
-# (netsh http add sslcert).
+# - a certificate for https://localhost:PORT/, registered for the admin API port and trusted by
+#   the user's certificate store (on Windows: bind a certificate to the port with
+#   netsh http add sslcert);
+# - hosts entries for the computers of the shipped directory (stubs/ActiveDirectory), on loopback
+#   addresses, so that their names resolve both ways.
 set -e
 cd "$(dirname "$0")"
 port=${1:-$(sed -n 's/.*key="Port" value="\([0-9]*\)".*/\1/p' 027_LanletecCoreServer/App.config)}
@@ -14,4 +16,7 @@ openssl x509 -inform DER -in "$dir/localhost.cer" -out "$dir/localhost.pem"
 cert-sync --user "$dir/localhost.pem" >/dev/null
 cp "$dir/localhost.pem" build/localhost-$port.pem 2>/dev/null || { mkdir -p build && cp "$dir/localhost.pem" build/localhost-$port.pem; }
 rm -rf "$dir"
+for entry in "127.0.1.10 dc1.lanletec.test dc1" "127.0.1.11 fs1.lanletec.test fs1" "127.0.1.12 ws1.lanletec.test ws1"; do
+    grep -q "^${entry%% *} " /etc/hosts || echo "$entry" >> /etc/hosts
+done
 echo "certificate for https://localhost:$port/ registered (build/localhost-$port.pem)"

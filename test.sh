@@ -8,6 +8,9 @@ packages="${NUGET_PACKAGES:-$HOME/.nuget/packages}"
 runner="$packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
 results=build/test-results.xml
 rm -f "$results"
+# The server's trial marks go to a registry of the tests' own.
+export MONO_REGISTRY_PATH="$PWD/build/test-registry"
+rm -rf "$MONO_REGISTRY_PATH"
 mono "$runner" build/*Tests/bin/Debug/net48/*Tests.dll -noshadow -nologo -xml "$results"
 code=$?
 passed=$(grep -o 'result="Pass"' "$results" 2>/dev/null | wc -l)

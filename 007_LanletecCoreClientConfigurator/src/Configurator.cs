@@ -1,7 +1,6 @@
 using System;
 using Caliburn.Micro;
 using Ninject;
-using Lanletec.Core.CsvExportManager;
 using Lanletec.Core.Internal.AD;
 using Lanletec.Core.Internal.Configuration;
 using Lanletec.Core.Internal.EventAggregator;
@@ -9,7 +8,6 @@ using Lanletec.Core.Internal.Managers;
 using Lanletec.Core.Internal.Network;
 using Lanletec.Core.Internal.Storages;
 using Lanletec.Core.Internal.UiManager;
-using Lanletec.Core.JsonNetworkConnector;
 
 namespace Lanletec.Core.Client.Configurator
 {
@@ -25,17 +23,17 @@ namespace Lanletec.Core.Client.Configurator
             // With no scope given, Ninject's default transient scope applies: every resolve of
             // these two creates a new instance.
             kernel.Bind<IWindowManager>().To<WindowManager>();
-            kernel.Bind<IExportManager>().To<CsvExportManager.CsvExportManager>();
+            kernel.Bind<IExportManager>().To<CsvExportManager>();
             // Each binding from here on is a singleton, so all consumers share one instance per
             // kernel.
-            kernel.Bind<ISettingsManager>().To<Lanletec.Core.Client.SettingsManager.SettingsManager>().InSingletonScope();
-            kernel.Bind<INetworkConnector>().To<Lanletec.Core.JsonNetworkConnector.JsonNetworkConnector>().InSingletonScope();
-            kernel.Bind<IUiManager>().To<UiManager.UiManager>().InSingletonScope();
+            kernel.Bind<ISettingsManager>().To<SettingsManager>().InSingletonScope();
+            kernel.Bind<INetworkConnector>().To<JsonNetworkConnector>().InSingletonScope();
+            kernel.Bind<IUiManager>().To<UiManager>().InSingletonScope();
             kernel.Bind<IEventAggregator>().To<Lanletec.Core.Common.EventAggregator>().InSingletonScope();
-            kernel.Bind<ISourcesStorage>().To<SourcesStorage.SourcesStorage>().InSingletonScope();
-            kernel.Bind<ITaskManager>().To<TaskManager.TaskManager>().InSingletonScope();
-            kernel.Bind<IAdManager>().To<Lanletec.Core.AdManager.AdManager>().InSingletonScope();
-            kernel.Bind<IServerManager>().To<ServerManager.ServerManager>().InSingletonScope();
+            kernel.Bind<ISourcesStorage>().To<SourcesStorage>().InSingletonScope();
+            kernel.Bind<ITaskManager>().To<Lanletec.Core.Common.TaskManager>().InSingletonScope();
+            kernel.Bind<IAdManager>().To<AdManager>().InSingletonScope();
+            kernel.Bind<IServerManager>().To<ServerManager>().InSingletonScope();
         }
     }
 }

@@ -71,7 +71,7 @@ namespace Lanletec.Core.Client
             // Reopens the exe config file on every property read, so edits to the file are seen
             // without restarting.
             Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
-            NameValueCollection section = Utils.GetAs<NameValueCollection>(config.GetSection(sectionKey));
+            NameValueCollection section = Common.Utils.GetAs<NameValueCollection>(config.GetSection(sectionKey));
             // Returns null when the key is absent.
             return section[name];
         }

@@ -40,7 +40,7 @@ namespace Lanletec.Core.Client {
                             // Monitor allows on the same thread.
                             Remove(source.Id);
                         } else {  
-                            newSource.Update(source);
+                            Common.Utils.Update(newSource, source);
                             // Matched entries are taken out of newSources, so only unmatched ones
                             // are added below. The caller's collection is consumed and must be
                             // writable.

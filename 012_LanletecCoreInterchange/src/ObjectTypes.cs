@@ -6,6 +6,8 @@ namespace Lanletec.Core.Interchange
     public enum ObjectTypes
     {
         File,
-        Folder
+        Folder,
+        // The name the callers use for the same type.
+        FsFolder = Folder
     }
 }

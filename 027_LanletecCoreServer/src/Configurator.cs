@@ -55,6 +55,7 @@ namespace Lanletec.Core.Server.Configuration
             kernel.Bind<ILoggerConfiguration>().To<CysaNor.Core.Server.LoggerConfiguration>();
             kernel.Bind<CysaNor.Core.Server.EventCollectors.EventsCollector>().To<DcLogonsCollector>().Named("dclogonscollector");
             kernel.Bind<CysaNor.Core.Server.EventCollectors.EventsCollector>().To<CysaNor.Core.Server.EventCollectors.ObjectAccessCollector>().Named("objectaccesscollector");
+            kernel.Bind<IEventLogReaderManager>().To<EventLogReaderManager>();
             kernel.Bind<IDependencyResolver>().ToMethod(ctx => new DependencyResolver(ctx.Kernel));
         }
     }

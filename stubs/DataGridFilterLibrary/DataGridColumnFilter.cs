@@ -13,7 +13,7 @@ namespace DataGridFilterLibrary
 {
     /// <summary>
     /// A text box for the column's filter text, plus a second one for the upper bound when the
-    /// column's values are dates. Hidden unless the DataGrid has IsFilterVisible.
+    /// column's values are dates. Shown while the DataGrid has IsFilterVisible.
     /// </summary>
     public class DataGridColumnFilter : ContentControl
     {
@@ -68,7 +68,7 @@ namespace DataGridFilterLibrary
             panel.Children.Add(from);
             panel.Children.Add(_to);
             Content = panel;
-            Visibility = DataGridExtensions.GetIsFilterVisible(_grid) ? Visibility.Visible : Visibility.Collapsed;
+            SetBinding(VisibilityProperty, new Binding { Source = _grid, Path = new PropertyPath(DataGridExtensions.IsFilterVisibleProperty), Converter = new BooleanToVisibilityConverter() });
 
             ((INotifyCollectionChanged)_grid.Items).CollectionChanged += (sender, e) => ShowRangeForDates();
             ShowRangeForDates();

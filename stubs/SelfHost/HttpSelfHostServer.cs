@@ -105,7 +105,7 @@ namespace System.Web.Http.SelfHost
 
         private async Task AcceptAsync(HttpListener listener)
         {
-            while (listener.IsListening)
+            while (true)
             {
                 try
                 {
@@ -129,13 +129,13 @@ namespace System.Web.Http.SelfHost
                     context.Response.StatusCode = (int)HttpStatusCode.ServiceUnavailable;
                     context.Response.Close();
                 }
-                catch (Exception e) when (listener.IsListening)
+                catch (Exception e)
                 {
+                    if (_listener != listener)
+                    {
+                        return; // CloseAsync closed the listener.
+                    }
                     Logger.Error(e, "Failed to take a request");
-                }
-                catch (Exception)
-                {
-                    // The listener was stopped.
                 }
             }
         }

@@ -1,5 +1,4 @@
 using System;
-using Lanletec.Core.Client.AdministrativeConsole.Controls.Events;
 using Lanletec.Core.Client.AdministrativeConsole.Controls.Misc;
 using Lanletec.Core.Client.AdministrativeConsole.DesignData;
 

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Data;
-using Lanletec.Core.Client.AdministrativeConsole.Controls.Groups;
 using Lanletec.Core.Client.AdministrativeConsole.Controls.Misc;
 using Lanletec.Core.Interchange.Events;
 using Lanletec.Core.Interchange.Reports;

@@ -7,7 +7,6 @@ using Caliburn.Micro;
 using FirstFloor.ModernUI.Windows;
 using Lanletec.Core.Common;
 using Lanletec.Core.Internal.EventAggregator;
-using Lanletec.Core.Internal.ViewModels;
 using IEventAggregator = Lanletec.Core.Internal.EventAggregator.IEventAggregator;
 
 namespace Lanletec.Core.Client.AdministrativeConsole.Services
@@ -75,7 +74,7 @@ namespace Lanletec.Core.Client.AdministrativeConsole.Services
 				PropertyInfo property = vm.GetType().GetProperty(parameterName);
 				if (property != null)
 				{
-					property.SetValue(vm, Utils.Convert(property.PropertyType, queryParameters[parameterName]), null);
+					property.SetValue(vm, Common.Utils.Convert(property.PropertyType, queryParameters[parameterName]), null);
 				}
 			}
 		}

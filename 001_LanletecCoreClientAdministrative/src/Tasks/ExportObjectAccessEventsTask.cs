@@ -42,8 +42,8 @@ namespace Lanletec.Core.Client.AdministrativeConsole.Tasks
 				// A header row is written only for the first page, while Skip is still zero. The
 				// Type and Rights columns are left out.
 				var csv = _exportManager.ExportAll(events, _filter.Skip == 0, null,
-												   Utils.GetName(() => props.Type),
-												   Utils.GetName(() => ObjectAccessEvent.Rights));
+												   Common.Utils.GetName(() => props.Type),
+												   Common.Utils.GetName(() => ObjectAccessEvent.Rights));
 				File.AppendAllText(Path, csv);
 				// A short page ends the loop. A full last page triggers one more call that returns
 				// nothing. Take must not be zero.

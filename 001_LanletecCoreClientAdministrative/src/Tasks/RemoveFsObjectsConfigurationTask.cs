@@ -2,14 +2,11 @@ using System;
 using System.IO;
 using System.Security.AccessControl;
 using System.Security.Principal;
-using Lanletec.Core.Client.SettingsManager;
 using Lanletec.Core.Common;
 using Lanletec.Core.Interchange;
 using Lanletec.Core.Interchange.Configuration;
-using Lanletec.Core.Interchange.Dto;
 using Lanletec.Core.Internal.Managers;
 using Lanletec.Core.Internal.Tasks;
-using Lanletec.Core.IoC;
 using NLog;
 
 namespace Lanletec.Core.Client.AdministrativeConsole.Tasks

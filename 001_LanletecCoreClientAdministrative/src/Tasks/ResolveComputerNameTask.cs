@@ -2,6 +2,7 @@ using Lanletec.Core.Interchange.AD;
 using Lanletec.Core.Internal.AD;
 using Lanletec.Core.Internal.Tasks;
 using NLog;
+using IAdManager = Lanletec.Core.Internal.AD.IAdManager;
 
 namespace Lanletec.Core.Client.AdministrativeConsole.Tasks
 {

@@ -13,6 +13,7 @@ namespace Lanletec.Core.Client.AdministrativeConsole.ViewModels
     using Internal.Tasks;
     using NLog;
     using Tasks;
+    using IAdManager = Lanletec.Core.Internal.AD.IAdManager;
 
     /// <summary>
     /// Dialog for adding a computer as an event source, or editing one when Source is set; each

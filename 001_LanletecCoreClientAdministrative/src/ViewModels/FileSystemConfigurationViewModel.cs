@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Lanletec.Core.Client.AdministrativeConsole.Pages.FileSystemConfiguration;
 using Lanletec.Core.Client.AdministrativeConsole.Tasks;
 using Lanletec.Core.Common;
 using Lanletec.Core.Interchange.Configuration;
@@ -482,7 +481,7 @@ namespace Lanletec.Core.Client.AdministrativeConsole.ViewModels
                 // The filter is copied so that Skip and Take can change without altering Filter,
                 // which Reload and the count query keep using from the first page.
                 var filter = new FsObjectConfigurationFilter();
-                Utils.Update(Filter, filter);
+                Common.Utils.Update(Filter, filter);
                 filter.Skip = Objects.Count();
                 filter.Take = PageSize;
                 _taskManager.RunTask(new GetFsObjectsConfigurationTask(_serverManager, filter));

@@ -5,8 +5,6 @@ namespace Lanletec.Core.Client.AdministrativeConsole.ViewModels
     using System.Linq.Expressions;
     using Caliburn.Micro;
     using Tasks;
-    using Core.Client.Settings;
-    using Core.Client.SettingsManager;
     using Core.Common;
     using Core.Interchange.Events;
     using Core.Internal.EventAggregator;

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using DataGridFilterLibrary;
 using DataGridFilterLibrary.Support;
 using Lanletec.Core.Client.AdministrativeConsole.ViewModels;
 using Lanletec.Core.Common;

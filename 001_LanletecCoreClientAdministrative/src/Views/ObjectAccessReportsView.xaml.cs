@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
+using DataGridFilterLibrary;
 using DataGridFilterLibrary.Support;
 using FirstFloor.ModernUI.Windows.Controls;
 using NLog;

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Lanletec.Core.Client.SettingsManager;
 
 namespace Lanletec.Core.Client.AdministrativeConsole.Views {
 	/// <summary>

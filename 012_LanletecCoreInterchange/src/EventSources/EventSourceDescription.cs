@@ -20,7 +20,12 @@ namespace Lanletec.Core.Interchange.EventSources
     {
         Computer,
 
-        Service
+        Service,
+
+        // Names the callers use for the same types: the console lists computers and, apart from
+        // them, file system sources, which its storage keeps as services.
+        WindowsServer = Computer,
+        FileSystem = Service
     }
 
     /// <summary>

@@ -9,7 +9,10 @@ namespace Lanletec.Core.Interchange.License
         Standard,
 
         // Names the callers use for the same types.
-        Demo = Trial
+        Demo = Trial,
+        Evaluation = Trial,
+        Permanent = Standard,
+        Subscription = Standard
     }
 
     public enum LicenseState
@@ -22,7 +25,9 @@ namespace Lanletec.Core.Interchange.License
 
         // Names the callers use for the same states.
         Valid = Normal,
-        Invalid = Error
+        Invalid = Error,
+        OK = Normal,
+        NoLicense = Error
     }
 
     /// <summary>

@@ -24,6 +24,7 @@ namespace Lanletec.Core.Interchange.Reports
 
         // Names the callers use for the same states.
         Running = InProgress,
+        Updating = InProgress,
         Failed = Error
     }
 
@@ -31,7 +32,11 @@ namespace Lanletec.Core.Interchange.Reports
     {
         Flat,
 
-        Categorized
+        Categorized,
+
+        // Names the callers use for the same type.
+        Category = Categorized,
+        Categories = Categorized
     }
 
     /// <summary>

@@ -59,7 +59,7 @@ namespace Lanletec.Core.Internal.Managers
             IEnumerable<T> items,
             bool addHeaders = true,
             string[] include = null,
-            string[] exclude = null);
+            params string[] exclude);
 
         /// <summary>
         ///     The export all to file.

@@ -249,10 +249,13 @@ namespace Lanletec.Core.Common
             return ip.StartsWith(mappedPrefix, StringComparison.OrdinalIgnoreCase) ? ip.Substring(mappedPrefix.Length) : ip;
         }
 
+        /// <summary>
+        /// The addresses a computer gives for itself: 127.0.0.1 and ::1.
+        /// </summary>
         public static bool IsLocalHostIp(string ip)
         {
-            IPAddress address;
-            return !string.IsNullOrEmpty(ip) && IPAddress.TryParse(CleanComputerIp(ip), out address) && IPAddress.IsLoopback(address);
+            var cleaned = CleanComputerIp(ip);
+            return cleaned == "127.0.0.1" || cleaned == "::1";
         }
 
         /// <summary>
@@ -352,6 +355,64 @@ namespace Lanletec.Core.Common
                 messages.Add(current.Message);
             }
             return string.Join(Environment.NewLine, messages);
+        }
+
+        // The console's helpers.
+
+        /// <summary>
+        /// True for a UNC path, e.g. \\server\share\folder.
+        /// </summary>
+        public static bool IsUnc(string path)
+        {
+            return !string.IsNullOrEmpty(path) && path.StartsWith(@"\\") && path.Length > 2;
+        }
+
+        public static string GetLocalHostName()
+        {
+            return Environment.MachineName;
+        }
+
+        /// <summary>
+        /// The host of a UNC path: \\ws1.corp.com\share\a gives ws1.corp.com.
+        /// </summary>
+        public static string GetHostFromUnc(string path)
+        {
+            return path.Split(new[] { '\\' }, StringSplitOptions.RemoveEmptyEntries).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// The host of a UNC path without its domain: \\ws1.corp.com\share gives ws1.
+        /// </summary>
+        public static string GetShortHostFromUnc(string path)
+        {
+            return GetShortComputerName(GetHostFromUnc(path));
+        }
+
+        /// <summary>
+        /// Text as a value of the type: an enum by its name (ignoring case), anything else through
+        /// System.Convert with the invariant culture.
+        /// </summary>
+        public static object Convert(Type type, string value)
+        {
+            return type.IsEnum
+                ? Enum.Parse(type, value, true)
+                : System.Convert.ChangeType(value, type, System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// The name of the member the expression reads: () => item.Type gives "Type".
+        /// </summary>
+        public static string GetName<T>(System.Linq.Expressions.Expression<Func<T>> member)
+        {
+            return ((System.Linq.Expressions.MemberExpression)member.Body).Member.Name;
+        }
+
+        /// <summary>
+        /// Stored audit rights (FsObject.AuditRights) as the file system rights they hold.
+        /// </summary>
+        public static System.Security.AccessControl.FileSystemRights ConvertToRights(this int rights)
+        {
+            return (System.Security.AccessControl.FileSystemRights)rights;
         }
     }
 }

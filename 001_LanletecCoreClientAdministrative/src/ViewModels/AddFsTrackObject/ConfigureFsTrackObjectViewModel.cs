@@ -14,6 +14,7 @@ using Lanletec.Core.Internal.Messages;
 using Lanletec.Core.Internal.Tasks;
 using Lanletec.Core.Internal.UiManager;
 using Exception = System.Exception;
+using IAdManager = Lanletec.Core.Internal.AD.IAdManager;
 
 namespace Lanletec.Core.Client.AdministrativeConsole.ViewModels.AddFsTrackObject {
 	/// <summary>
@@ -144,7 +145,7 @@ namespace Lanletec.Core.Client.AdministrativeConsole.ViewModels.AddFsTrackObject
 
 		public void Apply() {
 			// Audits successful access by "Everyone" for the kinds of access selected.
-			_taskManager.RunTask(new ApplyAuditPermissionsTask(Path, "Everyone", ObjectType, ApplyType.Add, GetMask(), AuditFlags.Success));
+			_taskManager.RunTask(new ApplyAuditPermissionsTask(Path, "Everyone", ObjectType, ApplyType.Apply, GetMask(), AuditFlags.Success));
 		}
 
 		/// <summary>
