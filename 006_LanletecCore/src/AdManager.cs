@@ -41,8 +41,8 @@ namespace Lanletec.Core
         private readonly IDictionary<SearchMethod, object> _connectionLocks;
         private readonly InvalidateTask _invalidateTask;
         /// <summary>
-        /// Keys are PDC host names, not domain names; values are lower-case NetBIOS names. Entries
-        /// are only ever added, never removed.
+        /// Keys are DNS domain names, read from each PDC's naming context; values are lower-case
+        /// NetBIOS names. Entries are only ever added, never removed.
         /// </summary>
         private readonly IDictionary<string, string> _dnsToNetbios;
         private readonly ISettingsManager _settingsManager;
@@ -552,9 +552,10 @@ namespace Lanletec.Core
             {
                 // A failure to resolve the NetBIOS name throws, so the whole connection counts as
                 // broken; lockout lookup failures are only logged.
-                if (!_dnsToNetbios.ContainsKey(server))
+                var domainName = Common.Utils.GetDomainFromDn(namingContext.Default);
+                if (!_dnsToNetbios.ContainsKey(domainName))
                 {
-                    _dnsToNetbios[server] = GetNetbiosDomainName(connection);
+                    _dnsToNetbios[domainName] = GetNetbiosDomainName(connection);
                 }
                 try
                 {
