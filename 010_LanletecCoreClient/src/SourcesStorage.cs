@@ -40,7 +40,7 @@ namespace Lanletec.Core.Client {
                             // Monitor allows on the same thread.
                             Remove(source.Id);
                         } else {  
-                            Common.Utils.Update(newSource, source);
+                            newSource.Update(source);
                             // Matched entries are taken out of newSources, so only unmatched ones
                             // are added below. The caller's collection is consumed and must be
                             // writable.

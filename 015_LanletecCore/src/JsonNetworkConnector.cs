@@ -1,11 +1,14 @@
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 using NLog;
 using RestSharp;
 using RestSharp.Authenticators;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Security;
+using System.Reflection;
 using System.Web.Script.Serialization;
 using Lanletec.Core.Internal.Network;
 
@@ -96,10 +99,35 @@ namespace Lanletec.Core
         {
             var result = Request(addres, resource, body, parameters, method);
             var serializerSettings = new JsonSerializerSettings();
-            // Type names in the answer are ignored, so the payload cannot choose which type is
-            // created.
-            serializerSettings.TypeNameHandling = TypeNameHandling.None;
+            // The server names each object's type, so a report arrives as the flat or categorized
+            // report it is, with its users and groups; the binder lets the payload choose only
+            // among the exchanged types.
+            serializerSettings.TypeNameHandling = TypeNameHandling.Objects;
+            serializerSettings.SerializationBinder = new ExchangedTypesBinder();
             return JsonConvert.DeserializeObject<T>(result.Content, serializerSettings);
+        }
+
+        /// <summary>
+        /// Binds only types of Lanletec.Core.Interchange (generic ones only over such types).
+        /// </summary>
+        private class ExchangedTypesBinder : DefaultSerializationBinder
+        {
+            private static readonly Assembly Exchanged = typeof(Interchange.Reports.ReportBase).Assembly;
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                var type = assemblyName == Exchanged.GetName().Name ? base.BindToType(assemblyName, typeName) : null;
+                if (type == null || !IsExchanged(type))
+                {
+                    throw new JsonSerializationException(string.Format("Type '{0}, {1}' is not an exchanged type", typeName, assemblyName));
+                }
+                return type;
+            }
+
+            private static bool IsExchanged(Type type)
+            {
+                return type.Assembly == Exchanged && type.GetGenericArguments().All(IsExchanged);
+            }
         }
 
         private void CheckForErrors(IRestResponse result)

@@ -39,11 +39,12 @@ namespace Lanletec.Core.Server.Communication
             _settingManager = settingManager;
             _exportManager = exportManager;
 
-            // Entries expire 10 seconds after their last access, so if the configured merge time
-            // is longer, a key idle for over 10 seconds is forgotten and its next event is kept.
+            // Entries expire the merge time plus the longest collector interval after their last
+            // access, so a repeat read on the next pass still finds its event, and so does a
+            // dropped repeat read again there (the sync time stays on the last stored event).
             _mergeCache = new MemoryCacheWrapper<string, EventBase>("events merge cache", default(NameValueCollection)) { CacheItemPolicy = new CacheItemPolicy
                              
-                                 {SlidingExpiration = TimeSpan.FromSeconds(10)
+                                 {SlidingExpiration = _settingManager.CommonCollectorsSettings.MergeTime + _settingManager.Collectors.Max(x => x.Interval)
                              }
             };
 
@@ -98,9 +99,10 @@ namespace Lanletec.Core.Server.Communication
         
             EventBase mergeMessage;
             // Example: with a 5 s merge time, an event 3 s after a cached one is dropped; one 7 s
-            // after is kept and replaces the cached entry.
+            // after is kept and replaces the cached entry. One not after it is a record read again
+            // (e.g. its source deleted and added back under the same id) and is kept too.
             if(_mergeCache.TryGetValue(key, out mergeMessage) &&
-               (mergeMessage != null &&
+               (mergeMessage != null && message.Time > mergeMessage.Time &&
                 (message.Time - mergeMessage.Time) <= mergeTime))
             {
                 Logger.Trace("Skipping merged event {0}", message);

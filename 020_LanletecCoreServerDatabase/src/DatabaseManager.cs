@@ -467,18 +467,22 @@ namespace Lanletec.Core.Server.Database
             IQueryable<Persistent.DcLogonEvent> baseQuery,
             LogonEventsFilter filter)
         {
+            // The bounds are compared in UTC, the form event times are stored in.
+            var from = filter.From?.ToUniversalTime();
+            var to = filter.To?.ToUniversalTime();
+
             // From is always applied and its bound is inclusive. Every later condition narrows
             // this query; none of them widens it.
             IQueryable<Persistent.DcLogonEvent> query = baseQuery == null
                                                             ? context.DcLogonEvents.Where(
-                                                                x => x.Time >= filter.From)
-                                                            : baseQuery.Where(x => x.Time >= filter.From);
+                                                                x => x.Time >= from)
+                                                            : baseQuery.Where(x => x.Time >= from);
 
             if (filter.To.HasValue)
             {
                 // The upper bound is inclusive, so an event stamped exactly at To is returned. A
                 // null To leaves the range open at the top.
-                query = query.Where(x => x.Time <= filter.To);
+                query = query.Where(x => x.Time <= to);
             }
 
             if (filter.IsSuccessful.HasValue)
@@ -633,12 +637,15 @@ namespace Lanletec.Core.Server.Database
         /// </returns>
         private IQueryable<Persistent.ObjectAccessEvent> GetObjectAccessEvents(Context context, AccessEventsFilter filter)
         {
-            // From is always applied and its bound is inclusive, the same as for logon events.
-            IQueryable<Persistent.ObjectAccessEvent> query = context.ObjectAccessEvents.Where(x => x.Time >= filter.From);
+            // From is always applied and its bound is inclusive, the same as for logon events, and
+            // both bounds are compared in UTC.
+            var from = filter.From?.ToUniversalTime();
+            var to = filter.To?.ToUniversalTime();
+            IQueryable<Persistent.ObjectAccessEvent> query = context.ObjectAccessEvents.Where(x => x.Time >= from);
 
             if (filter.To.HasValue)
             {
-                query = query.Where(x => x.Time <= filter.To);
+                query = query.Where(x => x.Time <= to);
             }
 
             if (filter.Name != null)

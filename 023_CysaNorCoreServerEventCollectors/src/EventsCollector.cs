@@ -31,6 +31,7 @@ namespace CysaNor.Core.Server.EventCollectors
         private readonly int _maxEventsPerSession;
         private RepeatTask _syncTask;
         private bool _initialSync;
+        // For safety measure
         private const int InitialSyncMaxEventsPerSessionLimit = 10000;
         private string _domain;
         private string _usename;
@@ -70,8 +71,9 @@ namespace CysaNor.Core.Server.EventCollectors
             this.LastSync = collector.LastSync.ToUniversalTime();
             this.LastErrorMessage = collector.ErrorMessage;
             // A collector with no stored sync time has never run, so its first pass reads with the
-            // larger initial limit.
-            this._initialSync = this.LastSync == default(DateTime);
+            // larger initial limit. The stored value is tested: west of UTC, ToUniversalTime moves
+            // the empty one.
+            this._initialSync = collector.LastSync == default(DateTime);
 
             _syncTask = new RepeatTask(this.WorkThread);
             _taskManager.RunPeriodicTask(_syncTask, _interval);
@@ -217,6 +219,7 @@ namespace CysaNor.Core.Server.EventCollectors
             if (string.IsNullOrEmpty(_domain))
                 _domain = Lanletec.Core.Common.Utils.GetAccountDomain(_settingsManager.AdminName);
 
+            // For some Domain Joined machines account from UPN format with no UPN suffix but with server domain!?
             if (string.IsNullOrEmpty(_domain))
             {
                 Logger.Debug("User domain empty");

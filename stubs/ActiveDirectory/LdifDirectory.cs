@@ -444,7 +444,8 @@ namespace Lanletec.Stubs.ActiveDirectory
         private static Func<LdifEntry, bool> ParseItem(string item)
         {
             var equals = item.IndexOf('=');
-            if (equals <= 0)
+            // A value holds ( only escaped as \28 (RFC 4515).
+            if (equals <= 0 || item.IndexOf('(') >= 0)
             {
                 throw BadFilter(item);
             }

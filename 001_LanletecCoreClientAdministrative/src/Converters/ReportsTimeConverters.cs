@@ -22,11 +22,11 @@ namespace Lanletec.Core.Client.AdministrativeConsole.Converters
                 // message wording falls back to "ERROR".
                 if (!String.IsNullOrEmpty(report.ErrorMessage))
                 {
-                    if (report.ErrorMessage.Contains("You have exceeded the number of users allowed with this license. Please purchase additional licenses to remove this restriction.\n\nFor more information go to http://cysanor.com/pricing"))
+                    if (report.ErrorMessage.Contains("You have exceeded the number of users allowed with this license. Please purchase additional licenses to remove this restriction.\n\nFor more information go to http://vendor.example/pricing"))
                     {
                         return "LICENSE EXCEEDED";
                     }
-                    if (report.ErrorMessage.Contains("The product license has expired and must be renewed.\n\nFor more information go to http://cysanor.com/pricing"))
+                    if (report.ErrorMessage.Contains("The product license has expired and must be renewed.\n\nFor more information go to http://vendor.example/pricing"))
                     {
                         return "LICENSE EXPIRED";
                     }

@@ -187,7 +187,7 @@ namespace Lanletec.Core.Client.AdministrativeConsole.ViewModels
             {
                 // The dialog also closes when the error text contains this marker, so that result
                 // counts as done, not as an error.
-                if (String.IsNullOrEmpty(task.Error) || task.Error.Contains("http://cysanor.com/pricing"))
+                if (String.IsNullOrEmpty(task.Error) || task.Error.Contains("http://vendor.example/pricing"))
                     Close();
                 else
                     Error = task.Error;

@@ -136,7 +136,7 @@ namespace Lanletec.Core.Common
         /// Copies every public property of source to the writable property of target with the same
         /// name and an assignable type.
         /// </summary>
-        public static void Update(object source, object target)
+        public static void Update(this object source, object target)
         {
             var targetProperties = target.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance);
             foreach (var sourceProperty in source.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
