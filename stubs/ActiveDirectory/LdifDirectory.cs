@@ -276,39 +276,12 @@ namespace Lanletec.Stubs.ActiveDirectory
             foreach (var name in names)
             {
                 var values = entry.Values(name);
-                if (values.Count == 0 && name.Equals("tokenGroups", StringComparison.OrdinalIgnoreCase))
-                {
-                    values = TokenGroups(entry);
-                }
                 if (values.Count > 0)
                 {
                     result.Set(name, new DirectoryAttribute(values));
                 }
             }
             return new SearchResultEntry(result);
-        }
-
-        /// <summary>
-        /// The SIDs of every group the entry belongs to, directly or through other groups.
-        /// </summary>
-        private List<byte[]> TokenGroups(LdifEntry entry)
-        {
-            var groups = new HashSet<string>();
-            var pending = new Queue<string>();
-            pending.Enqueue(entry.Key);
-            while (pending.Count > 0)
-            {
-                var member = pending.Dequeue();
-                foreach (var group in Entries.Where(x => x.Is("group") && x.Strings("member").Any(m => NormalizeDn(m) == member)))
-                {
-                    if (groups.Add(group.Key))
-                    {
-                        pending.Enqueue(group.Key);
-                    }
-                }
-            }
-            return Entries.Where(x => groups.Contains(x.Key) && x.Values("objectSid").Count > 0)
-                .Select(x => x.Values("objectSid")[0]).ToList();
         }
 
         /// <summary>
