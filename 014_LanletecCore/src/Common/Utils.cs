@@ -3,11 +3,14 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Configuration;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Linq.Expressions;
 using System.Net;
 using System.Reflection;
 using System.Security;
+using System.Security.AccessControl;
 using System.Security.Principal;
 using System.Text;
 using System.Xml;
@@ -396,23 +399,23 @@ namespace Lanletec.Core.Common
         {
             return type.IsEnum
                 ? Enum.Parse(type, value, true)
-                : System.Convert.ChangeType(value, type, System.Globalization.CultureInfo.InvariantCulture);
+                : System.Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
         }
 
         /// <summary>
         /// The name of the member the expression reads: () => item.Type gives "Type".
         /// </summary>
-        public static string GetName<T>(System.Linq.Expressions.Expression<Func<T>> member)
+        public static string GetName<T>(Expression<Func<T>> member)
         {
-            return ((System.Linq.Expressions.MemberExpression)member.Body).Member.Name;
+            return ((MemberExpression)member.Body).Member.Name;
         }
 
         /// <summary>
         /// Stored audit rights (FsObject.AuditRights) as the file system rights they hold.
         /// </summary>
-        public static System.Security.AccessControl.FileSystemRights ConvertToRights(this int rights)
+        public static FileSystemRights ConvertToRights(this int rights)
         {
-            return (System.Security.AccessControl.FileSystemRights)rights;
+            return (FileSystemRights)rights;
         }
     }
 }
