@@ -60,13 +60,18 @@ namespace Lanletec.Core.Client.Tests
     }
 
     /// <summary>
-    /// Keeps the tasks it is given instead of running them, so a test runs them itself.
+    /// Keeps the tasks it is given instead of running them, so a test runs them itself; a new task
+    /// cancels the kept ones it should cancel, as the task manager does with running ones.
     /// </summary>
     public class RecordingTaskManager : ITaskManager
     {
         public readonly List<TaskBase> Tasks = new List<TaskBase>();
 
-        public void RunTask(TaskBase task) => Tasks.Add(task);
+        public void RunTask(TaskBase task)
+        {
+            Tasks.FindAll(task.ShouldCancelTask).ForEach(x => x.Cancel());
+            Tasks.Add(task);
+        }
 
         public void RunTask<T>() where T : TaskBase => throw new NotSupportedException();
 

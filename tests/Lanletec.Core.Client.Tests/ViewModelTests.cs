@@ -68,6 +68,35 @@ namespace Lanletec.Core.Client.Tests
         }
 
         [Fact]
+        public void APageOvertakenByANewerRequestAddsNoRows()
+        {
+            var logons = new LogonReportsViewModel(_tasks, _server, new FakeSettings { EventsPageSize = 2 }, null, null);
+            _connector.Replies["DomainLogons/all"] = Logons(2);
+            logons.Reload();
+            RunTasks(logons);
+            logons.LoadNextPage();
+            var first = _tasks.Tasks.Single();
+            first.Execute();
+            logons.LoadNextPage();
+            logons.Handle(new TaskFinishedMessage { Task = first });
+            RunTasks(logons);
+            Assert.Equal(4, logons.Reports.Count);
+
+            var accesses = new ObjectAccessReportsViewModel(_tasks, _server, new FakeSettings { EventsPageSize = 2 }, null, null);
+            _connector.Replies["ObjectAccesses/all"] = new List<ObjectAccessEvent> { new ObjectAccessEvent(), new ObjectAccessEvent() };
+            accesses.Reload();
+            RunTasks(accesses);
+            accesses.LoadNextPage();
+            var page = _tasks.Tasks.Single();
+            page.Execute();
+            _connector.Replies["ObjectAccesses/all"] = new List<ObjectAccessEvent> { new ObjectAccessEvent() };
+            accesses.Reload();
+            accesses.Handle(new TaskFinishedMessage { Task = page });
+            RunTasks(accesses);
+            Assert.Single(accesses.Reports);
+        }
+
+        [Fact]
         public void HidingTheLogonFilterDropsTheColumnFiltersButKeepsTheAdvancedOnes()
         {
             var model = new LogonReportsViewModel(_tasks, _server, new FakeSettings(), null, null);
@@ -123,13 +152,36 @@ namespace Lanletec.Core.Client.Tests
             model.Filter.Name = "adm";
             model.OnFilterUpdated();
 
-            var deadline = DateTime.UtcNow.AddSeconds(10);
-            while (model.Report == report && DateTime.UtcNow < deadline)
+            Func<IEnumerable<string>> shown = () => ((AdObjectsFlatReport)model.Report).Items.Select(x => x.Name);
+            Action<string[]> waitFor = names =>
             {
-                Thread.Sleep(10);
-            }
-            Assert.Equal(new[] { "admins" }, ((AdObjectsFlatReport)model.Report).Items.Select(x => x.Name));
+                var deadline = DateTime.UtcNow.AddSeconds(10);
+                while (!shown().SequenceEqual(names) && DateTime.UtcNow < deadline)
+                {
+                    Thread.Sleep(10);
+                }
+                Assert.Equal(names, shown());
+            };
+            waitFor(new[] { "admins" });
             Assert.Equal(2, report.Items.Count);
+
+            // A report that comes later is shown through the filter that is set.
+            model.Handle(new TaskFinishedMessage { Task = new GetGroupsAndUsersReportsTask(_server) { Reports = new List<AdObjectsReport> { new AdObjectsFlatReport
+            {
+                Id = "r1",
+                Items = new List<AdObjectBase> { new Group { Domain = "corp.example", Name = "Admins2", DistinguishedName = "CN=Admins2" }, new User { Domain = "corp.example", Name = "Adm", DistinguishedName = "CN=Adm", BadPwdCount = 3 } }
+            } } } });
+            waitFor(new[] { "admins2", "adm" });
+
+            // A user criterion leaves the groups out.
+            model.Filter.BadPasswordCount = 3;
+            model.OnFilterUpdated();
+            waitFor(new[] { "adm" });
+
+            // Hiding the filter shows the whole report again.
+            model.ShowHideFilter();
+            model.ShowHideFilter();
+            Assert.Equal(new[] { "admins2", "adm" }, shown());
         }
 
         [Fact]

@@ -42,5 +42,13 @@ namespace Lanletec.Core.Client.AdministrativeConsole.Tasks
         public Computer Computer { get; set; }
 
         public string Error { get; set; }
+
+        /// <summary>
+        /// A newer lookup cancels this one, so an older name's result never overwrites it.
+        /// </summary>
+        public override bool ShouldCancelTask(TaskBase task)
+        {
+            return task is ResolveComputerNameTask;
+        }
     }
 }

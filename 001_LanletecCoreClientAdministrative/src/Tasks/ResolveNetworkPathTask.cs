@@ -87,13 +87,17 @@ namespace Lanletec.Core.Client.AdministrativeConsole.Tasks
             // literal.
             var shareName = values[1].Replace("'", "\\'");
             var query = new SelectQuery("Select * From Win32_Share Where Name = '" + shareName + "'");
-            var data = new ManagementObjectSearcher(scope, query);
             var sharePath = string.Empty;
 
             // If no share matches, sharePath stays empty. If several match, the last one wins.
-            foreach (var share in data.Get())
+            using (var data = new ManagementObjectSearcher(scope, query))
+            using (var shares = data.Get())
             {
-                sharePath = share["path"].ToString();
+                foreach (var share in shares)
+                {
+                    sharePath = share["path"].ToString();
+                    share.Dispose();
+                }
             }
 
             if (values.Length > 2)
@@ -106,6 +110,14 @@ namespace Lanletec.Core.Client.AdministrativeConsole.Tasks
                 }
             }
             return sharePath;
+        }
+
+        /// <summary>
+        /// A newer resolve cancels this one, so an older path's result never overwrites it.
+        /// </summary>
+        public override bool ShouldCancelTask(TaskBase task)
+        {
+            return task is ResolveNetworkPathTask;
         }
     }
 }

@@ -169,11 +169,10 @@ namespace Lanletec.Core.Client.AdministrativeConsole.ViewModels
             if (message.Task is ResolveComputerNameTask)
                 HandleResolveComputerTask(message);
 
-            // The else/return means IsDataLoading is only re-raised for save tasks, not for
-            // resolve tasks.
+            // IsDataLoading is re-raised for save and resolve tasks alone.
             if (message.Task is AddUpdateEventSourceTask)
                 HandleAddEventSourceTask(message);
-            else
+            else if (!(message.Task is ResolveComputerNameTask))
                 return;
 
             NotifyOfPropertyChange(() => IsDataLoading);

@@ -91,7 +91,7 @@ namespace Lanletec.Core.Client.AdministrativeConsole.ViewModels
 
         /// <summary>
         /// Reads return the filtered copy once one exists, otherwise the raw report. Writes replace
-        /// only the raw report.
+        /// the raw report and, once a filter has run, filter the new report again.
         /// </summary>
         public AdObjectsReport Report
         {
@@ -103,6 +103,10 @@ namespace Lanletec.Core.Client.AdministrativeConsole.ViewModels
             set
             {
                 _report = value;
+                if (_filterTask != null)
+                {
+                    OnFilterUpdated();
+                }
                 NotifyOfPropertyChange(() => Report);
                 NotifyOfPropertyChange(() => IsDataLoading);
             }
@@ -273,38 +277,38 @@ namespace Lanletec.Core.Client.AdministrativeConsole.ViewModels
 
             if (Filter.BadPasswordCount != null)
             {
-                // From here on, every item is cast to User, so these criteria require a report
-                // that holds only users.
+                // From here on, the criteria are those of users, so items that are no users don't
+                // match them.
                 report.Items =
-                    report.Items.Where(x => ((User)x).BadPwdCount == Filter.BadPasswordCount).
+                    report.Items.Where(x => (x as User)?.BadPwdCount == Filter.BadPasswordCount).
                         ToList();
             }
 
             if (Filter.LastLogonTimeFrom != null)
             {
                 report.Items =
-                    report.Items.Where(item => ((User)item).LastLogonTimeStamp.ToLocalTime() >= Filter.LastLogonTimeFrom).
+                    report.Items.Where(item => (item as User)?.LastLogonTimeStamp.ToLocalTime() >= Filter.LastLogonTimeFrom).
                         ToList();
             }
 
             if (Filter.LastLogonTimeTo != null)
             {
                 report.Items =
-                    report.Items.Where(item => ((User)item).LastLogonTimeStamp.ToLocalTime() <= Filter.LastLogonTimeTo).
+                    report.Items.Where(item => (item as User)?.LastLogonTimeStamp.ToLocalTime() <= Filter.LastLogonTimeTo).
                         ToList();
             }
 
             if (Filter.BadPasswordTimeFrom != null)
             {
                 report.Items =
-                    report.Items.Where(item => ((User)item).BadPasswordTime.ToLocalTime() >= Filter.BadPasswordTimeFrom).
+                    report.Items.Where(item => (item as User)?.BadPasswordTime.ToLocalTime() >= Filter.BadPasswordTimeFrom).
                         ToList();
             }
 
             if (Filter.BadPasswordTimeTo != null)
             {
                 report.Items =
-                    report.Items.Where(item => ((User)item).BadPasswordTime.ToLocalTime() <= Filter.BadPasswordTimeTo).
+                    report.Items.Where(item => (item as User)?.BadPasswordTime.ToLocalTime() <= Filter.BadPasswordTimeTo).
                         ToList();
             }
         }
@@ -312,8 +316,10 @@ namespace Lanletec.Core.Client.AdministrativeConsole.ViewModels
         private void ResetFilter()
         {
             // Replaces the filter object rather than clearing its fields, so the view must rebind
-            // through OnFilterReset.
+            // through OnFilterReset. The filtered copy goes with the old filter.
             Filter = new GroupsAndUsersFilter();
+            _reportFiltered = null;
+            NotifyOfPropertyChange(() => Report);
 
             if (OnFilterReset != null)
             {
@@ -385,11 +391,15 @@ namespace Lanletec.Core.Client.AdministrativeConsole.ViewModels
 
         public void OnFilterUpdated()
         {
-            // Only one filter run at a time. A change made while a run is in progress starts no
-            // new run.
+            // Only one filter run at a time. A change made while a run is in progress runs again
+            // after it, with the values then set.
             if (_filterTask == null || _filterTask.IsCompleted)
             {
                 _filterTask = Task.Factory.StartNew(FilterReportsTask);
+            }
+            else
+            {
+                _filterTask = _filterTask.ContinueWith(x => FilterReportsTask());
             }
         }
 

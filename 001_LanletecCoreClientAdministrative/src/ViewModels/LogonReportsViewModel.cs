@@ -149,6 +149,7 @@ namespace Lanletec.Core.Client.AdministrativeConsole.ViewModels
                 // The count and the summary text depend on these flags, so every flag setter must
                 // notify them too.
                 this.NotifyOfPropertyChange(() => this.ActiveAdvancedFiltersCount);
+                this.NotifyOfPropertyChange(() => this.AdvancedFiltersText);
             }
         }
 
@@ -389,7 +390,8 @@ namespace Lanletec.Core.Client.AdministrativeConsole.ViewModels
         {
             var task = (GetDcLogonEventsTask)message.Task;
 
-            if (message is TaskFinishedMessage && task.Reports != null)
+            // A page overtaken by a newer request, a reload or another page, is dropped.
+            if (message is TaskFinishedMessage && !task.IsCanceled && task.Reports != null)
             {
                 this.Reports.AddRange(task.Reports);
             }

@@ -114,6 +114,7 @@ namespace Lanletec.Core.Client.AdministrativeConsole.ViewModels
                 _useIncludeMembers = value;
                 NotifyOfPropertyChange(() => UseIncludeMembers);
                 NotifyOfPropertyChange(() => ActiveAdvancedFiltersCount);
+                NotifyOfPropertyChange(() => AdvancedFiltersText);
             }
         }
 
@@ -291,7 +292,8 @@ namespace Lanletec.Core.Client.AdministrativeConsole.ViewModels
         private void HandleGetObjectAccessReportsTask(TaskMessage message)
         {
             var task = (GetObjectAccessEventsTask)message.Task;
-            if (message is TaskFinishedMessage && task.Reports != null)
+            // A page overtaken by a newer request, a reload or another page, is dropped.
+            if (message is TaskFinishedMessage && !task.IsCanceled && task.Reports != null)
                 Reports.AddRange(task.Reports);
         }
 

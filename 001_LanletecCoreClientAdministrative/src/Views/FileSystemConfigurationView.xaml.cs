@@ -38,6 +38,8 @@ namespace Lanletec.Core.Client.AdministrativeConsole.Views
 
         void OnLoaded(object sender, RoutedEventArgs routedEventArgs)
         {
+            // The handler below stays for the view's life, so a view shown again adds no more.
+            Loaded -= OnLoaded;
             // DataContext is expected to be a FileSystemConfigurationViewModel; any other type
             // makes this cast throw.
             _model = (FileSystemConfigurationViewModel) DataContext;

@@ -28,6 +28,8 @@ namespace Lanletec.Core.Client.AdministrativeConsole.Views
 
 	    private void OnLoaded(object sender, RoutedEventArgs routedEventArgs)
 	    {
+	        // The handlers below stay for the view's life, so a view shown again adds no more.
+	        Loaded -= OnLoaded;
 	        _model = (GroupsFlatReportViewModel) DataContext;
 	        _model.OnFilterReset += (o, args) => ResetFilter();
 

@@ -37,6 +37,8 @@ namespace Lanletec.Core.Client.AdministrativeConsole.Views
 
         private void OnLoaded(object sender, RoutedEventArgs routedEventArgs)
         {
+            // The handler below stays for the view's life, so a view shown again adds no more.
+            Loaded -= OnLoaded;
             // DataContext must already be an ObjectAccessReportsViewModel at Loaded, or this cast
             // throws.
             _model = (ObjectAccessReportsViewModel)DataContext;
@@ -135,8 +137,8 @@ namespace Lanletec.Core.Client.AdministrativeConsole.Views
                     _model.Filter.AccessMask = ObjectAccessEvent.StringToAccessMask(filterData.QueryString);
                     break;
                 case "IsSuccessful":
-                    // An empty query sets false rather than clearing the condition.
-                    _model.Filter.IsSuccessful = string.IsNullOrEmpty(filterData.QueryString) ? false : Boolean.Parse(filterData.QueryString);
+                    // An empty query clears the condition.
+                    _model.Filter.IsSuccessful = string.IsNullOrEmpty(filterData.QueryString) ? (bool?)null : Boolean.Parse(filterData.QueryString);
                     break;
             }
 

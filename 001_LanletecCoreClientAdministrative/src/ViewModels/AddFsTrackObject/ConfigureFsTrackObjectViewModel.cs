@@ -239,7 +239,7 @@ namespace Lanletec.Core.Client.AdministrativeConsole.ViewModels.AddFsTrackObject
 
 		private void HandleResolveComputerNameTask(TaskMessage message) {
 			var task = (ResolveComputerNameTask)message.Task;
-			if (message is TaskFinishedMessage) {
+			if (message is TaskFinishedMessage && !task.IsCanceled) {
 				ServerNameResolveError = task.Error;
 				// The name is set only on success with a computer returned. If no computer comes
 				// back, ServerName stays empty.
@@ -250,7 +250,7 @@ namespace Lanletec.Core.Client.AdministrativeConsole.ViewModels.AddFsTrackObject
 
 		private void HandleResolveNetworkPathTask(TaskMessage message) {
 			var task = (ResolveNetworkPathTask)message.Task;
-			if (message is TaskFinishedMessage) {
+			if (message is TaskFinishedMessage && !task.IsCanceled) {
 				LocalPathResolveError = task.Error;
 				if (string.IsNullOrEmpty(LocalPathResolveError))
 					LocalPath = task.LocalPath;

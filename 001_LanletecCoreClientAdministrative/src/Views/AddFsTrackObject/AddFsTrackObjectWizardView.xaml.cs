@@ -83,7 +83,7 @@ namespace Lanletec.Core.Client.AdministrativeConsole.Views.AddFsTrackObject
 
             if (ContentView.Content != _secondPage)
             {
-                Next.IsEnabled = true;
+                Next.IsEnabled = !string.IsNullOrEmpty(_firstPage.Path.Text);
                 Next.Content = "next";
                 return;
             }
