@@ -39,6 +39,10 @@ namespace Lanletec.Core
         /// blocks lookups that use another. The dictionary is only read after construction.
         /// </summary>
         private readonly IDictionary<SearchMethod, object> _connectionLocks;
+        /// <summary>
+        /// The live connections the last refresh of each method replaced, disposed at the next.
+        /// </summary>
+        private readonly IDictionary<SearchMethod, ConcurrentBag<ConnectionContext>> _replacedConnections;
         private readonly InvalidateTask _invalidateTask;
         /// <summary>
         /// Keys are DNS domain names, read from each PDC's naming context; values are lower-case
@@ -62,6 +66,7 @@ namespace Lanletec.Core
                 {SearchMethod.Domain, new object()},
                 {SearchMethod.Dc, new object()},
             };
+            _replacedConnections = new Dictionary<SearchMethod, ConcurrentBag<ConnectionContext>>();
         }
 
         public AdManager(ISettingsManager settingsManager, ITaskManager taskManager)
@@ -112,7 +117,15 @@ namespace Lanletec.Core
 
             Logger.Trace("Updating cache for '{0}'", method);
             // Swaps the lists inside the cached holder instead of replacing the cache entry, so
-            // the one-hour expiry is not reset. The swap is not done under the method lock.
+            // the one-hour expiry is not reset. The swap is not done under the method lock. The
+            // connections replaced at the previous refresh are disposed now, so lookups still
+            // running on the ones replaced here can finish.
+            ConcurrentBag<ConnectionContext> replaced;
+            if (_replacedConnections.TryGetValue(method, out replaced))
+            {
+                replaced.ForEach(x => x.Connection.Dispose());
+            }
+            _replacedConnections[method] = connections.LiveConnections;
             connections.LiveConnections = newConnections.LiveConnections;
             connections.BrokenConnections = newConnections.BrokenConnections;
         }
@@ -147,8 +160,9 @@ namespace Lanletec.Core
             {
                 // The stored lockoutDuration is a negative tick count, so adding it moves the time
                 // backwards. For example, with a 30-minute duration, only accounts locked within
-                // the last 30 minutes match.
-                var lockoutTime = DateTime.UtcNow.Add(context.LockouDuration);
+                // the last 30 minutes match. The smallest value means locked until an administrator
+                // unlocks the account, so then every lockout time matches.
+                var lockoutTime = context.LockouDuration == TimeSpan.MinValue ? DateTime.FromFileTimeUtc(1) : DateTime.UtcNow.Add(context.LockouDuration);
                 var filter = string.Format("(&(objectCategory=person)(objectClass=user)(lockoutTime>={0}))", lockoutTime.ToFileTime());
                 var entries = SendRequets(context, filter, attrs);
                 foreach (var entry in entries)
@@ -169,9 +183,9 @@ namespace Lanletec.Core
             // matched on sAMAccountName.
             var filter = Common.Utils.IsUpn(name) ? "(&(objectCategory=person)(objectClass=user)(userPrincipalName=" + escapedName + "))" : "(&(objectCategory=person)(objectClass=user)(sAMAccountName=" + escapedName + "))";
             var attrs = new[] { "ObjectSID", "distinguishedName", "sAMAccountName", "userPrincipalName", "displayName" };
-            var users = GetAdObjects(filter, attrs, method, entry => Utils.ToUser(entry));
-            // SingleOrDefault throws if more than one entry matches. With Dc or Domain searches,
-            // the same user returned by several servers is not merged here.
+            var users = GetAdObjects(filter, attrs, method, entry => Utils.ToUser(entry), GetMergeAction<User>(method));
+            // SingleOrDefault throws if more than one entry matches. With Dc searches, the same
+            // user returned by several servers is merged into one entry first.
             return users.SingleOrDefault();
         }
 
@@ -182,7 +196,7 @@ namespace Lanletec.Core
             // not passed through EscapeFilterValue.
             var filter = "(&(objectCategory=person)(objectClass=user)(objectSID=" + Common.Utils.ToOctetString(sid.ToByteArray()) + "))";
             var attrs = new[] { "ObjectSID", "distinguishedName", "sAMAccountName", "userPrincipalName", "displayName" };
-            var users = GetAdObjects(filter, attrs, method, entry => Utils.ToUser(entry));
+            var users = GetAdObjects(filter, attrs, method, entry => Utils.ToUser(entry), GetMergeAction<User>(method));
             return users.SingleOrDefault();
         }
 
@@ -202,7 +216,7 @@ namespace Lanletec.Core
             Logger.Trace("Trying to find user by DN '{0}'", dn);
             var filter = "(&(objectCategory=person)(objectClass=user)(distinguishedName=" + EscapeFilterValue(dn) + "))";
             var attrs = new[] { "ObjectSID", "distinguishedName", "sAMAccountName", "userPrincipalName", "displayName" };
-            var users = GetAdObjects(filter, attrs, method, entry => Utils.ToUser(entry));
+            var users = GetAdObjects(filter, attrs, method, entry => Utils.ToUser(entry), GetMergeAction<User>(method));
             return users.SingleOrDefault();
         }
 
@@ -542,8 +556,8 @@ namespace Lanletec.Core
             Logger.Debug("Bind successfully to '{0}'", server);
             NamingContext namingContext = null;
             // One hour is the fallback whenever the real value cannot be read, including for all
-            // non-Domain connections. It is positive, unlike the value read from the directory.
-            var lockoutDuration = TimeSpan.FromHours(1);
+            // non-Domain connections. It is negative, like the value read from the directory.
+            var lockoutDuration = TimeSpan.FromHours(-1);
             if (method != SearchMethod.Gc)
             {
                 namingContext = GetNamingContext(connection);

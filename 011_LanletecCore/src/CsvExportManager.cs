@@ -120,9 +120,9 @@ namespace Lanletec.Core
 
 			String output = value.ToString();
 
-			// Values with commas or quotes are wrapped in quotes and inner quotes doubled, e.g.
-			// a"b becomes "a""b". Newlines are not quoted.
-			if (output.Contains(",") || output.Contains("\""))
+			// Values with commas, quotes or line breaks are wrapped in quotes and inner quotes
+			// doubled, e.g. a"b becomes "a""b".
+			if (output.Contains(",") || output.Contains("\"") || output.Contains("\n") || output.Contains("\r"))
 				output = '"' + output.Replace("\"", "\"\"") + '"';
 
 			return output;

@@ -56,6 +56,11 @@ namespace Lanletec.Core.Server.Administration
 
         public void StartListening()
         {
+            // StopListening drops the configuration, so a start after a stop builds a new one.
+            if (_config == null)
+            {
+                Configure();
+            }
             Logger.Debug("Start listening on {0}", _config.BaseAddress);
             _config.DependencyResolver = Core.IoC.Get<IDependencyResolver>();
             _server = new HttpSelfHostServer(_config);

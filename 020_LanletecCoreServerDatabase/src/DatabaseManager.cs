@@ -279,9 +279,8 @@ namespace Lanletec.Core.Server.Database
                             throw new Exception(string.Format("Event source '{0}' not registered", eventSourceId));
                         }
 
-                        // The collector is looked up by the description's name. The id argument is
-                        // used only in the log message.
-                        var collector = eventSource.EventCollectors.FirstOrDefault(x => x.Name == description.Name);
+                        // The collector is looked up by its id, so its name can change.
+                        var collector = eventSource.EventCollectors.FirstOrDefault(x => x.Id == id);
 
                         if (collector == null)
                         {

@@ -40,7 +40,19 @@ namespace Lanletec.Core.Server.EventCollectors
 
         public void Start()
         {
-            _databaseManager.GetEventSource(EventSourceId).Collectors.ForEach(x => Start(x.Id));
+            // A collector that fails to start is logged and left out, so the rest still start and
+            // the owner still keeps this manager, through which it stops them.
+            _databaseManager.GetEventSource(EventSourceId).Collectors.ForEach(x =>
+            {
+                try
+                {
+                    Start(x.Id);
+                }
+                catch (Exception ex)
+                {
+                    Logger.Error(ex, "Can't start collector '{0}' for event source '{1}'", x.Id, EventSourceId);
+                }
+            });
         }
 
         public void Stop()

@@ -98,12 +98,11 @@ namespace CysaNor.Core.Server.EventCollectors
 
             int eventsCount = 0;
 
-            // One millisecond past the last stored event, so the strict ">" in the query does not
-            // re-read that event; the format keeps millisecond precision and the "Z" marks it as
-            // UTC.
-            var syncTime = this.LastSync + TimeSpan.FromMilliseconds(1); // exclusive
+            // The last stored event's time, so the strict ">" in the query does not re-read that
+            // event; the format keeps the log's full precision and the "Z" marks it as UTC.
+            var syncTime = this.LastSync; // exclusive
 
-            string syncTimeString = syncTime.ToString("yyyy-MM-ddTHH:mm:ss.fff");
+            string syncTimeString = syncTime.ToString("yyyy-MM-ddTHH:mm:ss.fffffff");
 
             Logger.Debug("Server '{0}', user domain '{1}' and name '{2}', sync time '{3}'", Server, _domain, _usename, syncTimeString);
 
@@ -129,16 +128,18 @@ namespace CysaNor.Core.Server.EventCollectors
                 using (var reader = _eventLogReaderManager.Open(query))
                 {
                     var eventLog = reader.ReadEvent();
-                    while (eventLog != null && eventsCount < maxEventsPerSession)
+                    // The limit ends a session only before a record of a later time than the last
+                    // published event, as the next session reads after that time.
+                    while (eventLog != null && (eventsCount < maxEventsPerSession || lastEvent != null && eventLog.TimeCreated?.ToUniversalTime() == lastEvent.Time))
                     {
                         Logger.Trace("Trying to process event '{0}' created '{1}'", eventLog.Id, eventLog.TimeCreated);
 
                         var eventBase = ProcessRecord(eventLog);
 
-                        // Checked after each record so Stop takes effect within one event;
-                        // returning still runs the finally block, which saves the last published
-                        // time.
-                        if (this._syncTask.IsCanceled)
+                        // Checked after each record so Stop takes effect within one event, or the
+                        // rest of the last published event's time; returning still runs the
+                        // finally block, which saves the last published time.
+                        if (this._syncTask.IsCanceled && !(lastEvent != null && eventLog.TimeCreated?.ToUniversalTime() == lastEvent.Time))
                         {
                             Logger.Debug("Task canceled, stop event getting");
                             return;
@@ -189,6 +190,8 @@ namespace CysaNor.Core.Server.EventCollectors
                 // or by cancellation, keeping any error message already set.
                 if (lastEvent != null && this.LastSync != lastEvent.Time)
                     this.UpdateCollector(lastEvent.Time, this.LastErrorMessage);
+
+                query.Session.Dispose();
 
                 Logger.Debug("Event collector '{0}' for event source '{1}' grabbed '{2}' events, new sync time '{3}'", this.CollectorId, this.EventSourceId, eventsCount, this.LastSync);
             }

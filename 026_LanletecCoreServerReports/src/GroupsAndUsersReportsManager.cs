@@ -565,7 +565,12 @@ namespace Lanletec.Core.Server.Reports
 
         private AdObjectsTree GetMembers(Group group, GroupsCacheItem cache)
         {
-            return GetMembers(group, cache, new Dictionary<string, AdObjectsTree>());
+            // Reports running at once share the cache item, and a tree on a nesting cycle is stored
+            // before the trees it leads back to are finished, so one tree is built at a time.
+            lock (cache)
+            {
+                return GetMembers(group, cache, new Dictionary<string, AdObjectsTree>());
+            }
         }
 
         private AdObjectsTree GetMembers(Group rootGroup, GroupsCacheItem cache, IDictionary<string, AdObjectsTree> processing)

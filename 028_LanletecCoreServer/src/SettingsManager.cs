@@ -48,7 +48,7 @@ namespace Lanletec.Core.Server
         private void Init()
         {
             // Intervals are in seconds, e.g. Interval=300 gives 5 minutes. Excludes is split on
-            // commas without trimming, so "a, b" yields "a" and " b".
+            // commas without trimming, so "a, b" yields "a" and " b"; without it there are none.
             Collectors = new List<ICollectorSettings>
             {                
                 new CollectorSettings(
@@ -59,7 +59,7 @@ namespace Lanletec.Core.Server
                     null),
                 new CollectorSettings("objectaccesscollector", Convert.ToInt32(GetNameValueCollectionValue(FsAccessCollectorName, "MaxEventsPerSession")),
                                         TimeSpan.FromSeconds(Convert.ToInt32(GetNameValueCollectionValue(FsAccessCollectorName, "Interval"))),
-                                        GetNameValueCollectionValue(FsAccessCollectorName, "Excludes").Split(','))
+                                        GetNameValueCollectionValue(FsAccessCollectorName, "Excludes")?.Split(','))
             };
             CommonCollectorsSettings = new CommonCollectorsSettings(
                 TimeSpan.FromSeconds(Convert.ToInt32(GetNameValueCollectionValue(CommonCollectorsName, "MergeTime"))));

@@ -79,7 +79,7 @@ namespace System.DirectoryServices.Protocols
     /// server, unless the file holds a domain controller (or a domain) of that name; the
     /// credential is not checked.
     /// </summary>
-    public class LdapConnection
+    public class LdapConnection : IDisposable
     {
         private readonly NetworkCredential _credential;
         private string _domainKey;
@@ -130,6 +130,13 @@ namespace System.DirectoryServices.Protocols
             var next = offset + page.Count;
             var cookie = next < entries.Count ? BitConverter.GetBytes(next) : new byte[0];
             return new SearchResponse(page, new DirectoryControl[] { new PageResultResponseControl(cookie) });
+        }
+
+        /// <summary>
+        /// A connection to the directory file holds nothing to release.
+        /// </summary>
+        public void Dispose()
+        {
         }
     }
 

@@ -163,6 +163,10 @@ namespace Lanletec.Core.Client.Tests
             var lines = File.ReadAllLines(csv);
             Assert.Equal("Domain,Name,DistinguishedName,LastLogonTimeStamp", lines[0]);
             Assert.Contains(lines, x => x.StartsWith("lanletec.test,bob,") && !x.EndsWith(","));
+            // A value with a line break stays within its record.
+            var notes = new AdObjectsFlatReport { Name = "Notes", Items = new List<AdObjectBase> { new User { Domain = "lanletec.test", Name = "two\nlines", DistinguishedName = "CN=notes" } } };
+            Run(new ExportGroupsAndUsersTask(new[] { notes }, IoC.Get<IExportManager>(), csv));
+            Assert.Equal("Domain,Name,DistinguishedName\nlanletec.test,\"two\nlines\",CN=notes\n", File.ReadAllText(csv).Replace(Environment.NewLine, "\n"));
         }
 
         [Fact]

@@ -70,6 +70,10 @@ namespace Lanletec.Core.Server.Tests
                 Assert.Contains("The RPC server is unavailable ('ws1.lanletec.test'", failed.ErrorMessage);
                 Assert.Equal(7, LogonsCount("{}"));
 
+                // A collector of no known class is refused but stays stored; at a start it is left
+                // out, and the collectors after it start.
+                Assert.Contains("No binding named 'nosuchcollector'", AddCollector(dc, "nosuchcollector"));
+
                 // As at the service's start, the stored collectors start again and read on from
                 // their sync times: nothing is read twice.
                 Func<string> counts = () => Send(HttpMethod.Post, "reports/DomainLogons/count", "{}") + "," + Send(HttpMethod.Post, "reports/ObjectAccesses/count", "{}");

@@ -49,9 +49,9 @@ namespace Lanletec.Core.Server.Tests
             Event(4769, computer, Start.AddSeconds(second), "TargetUserName=" + user + "@LANLETEC.TEST", "TargetDomainName=LANLETEC.TEST", "ServiceName=" + service,
                 "ServiceSid=" + Sid + "1001", "TicketOptions=0x40810000", "TicketEncryptionType=0x12", "IpAddress=::ffff:" + ip);
 
-        private static string Failure(string computer, int minute) =>
-            Event(4771, computer, Start.AddMinutes(minute), "TargetUserName=limit", "TargetSid=" + Sid + "1104", "ServiceName=krbtgt/LANLETEC.TEST",
-                "TicketOptions=0x40810010", "Status=0x18", "PreAuthType=2", "IpAddress=::ffff:127.0.1.12");
+        private static string Failure(string computer, int minute, int millisecond = 0, string ip = "127.0.1.12") =>
+            Event(4771, computer, Start.AddMinutes(minute).AddMilliseconds(millisecond), "TargetUserName=limit", "TargetSid=" + Sid + "1104", "ServiceName=krbtgt/LANLETEC.TEST",
+                "TicketOptions=0x40810010", "Status=0x18", "PreAuthType=2", "IpAddress=::ffff:" + ip);
 
         /// <summary>
         /// A source of its own with a log of its own, handed to the test and removed after it.
@@ -165,7 +165,7 @@ namespace Lanletec.Core.Server.Tests
         }
 
         [Fact]
-        public void ACollectorReadsFromItsSyncTimeAndPublishesAtMostItsSessionLimitAfterTheFirstPass()
+        public void ACollectorReadsFromItsSyncTimeAndPublishesItsSessionLimitAfterTheFirstPassLeavingNoEventOfTheLastTimeUnread()
         {
             WithSource((source, log) =>
             {
@@ -194,11 +194,34 @@ namespace Lanletec.Core.Server.Tests
                     WaitForSync(collector, Start.AddMinutes(16));
                     Assert.Equal(9, stored());
                     Assert.Equal(Start.AddMinutes(16), Database.GetEventSourceCollector(source.Id, row.Id).LastSync.ToUniversalTime());
+
+                    // The limit leaves no event of the last time read, nor one a millisecond later, unread.
+                    File.AppendAllText(log, Failure(source.Name, 20) + Failure(source.Name, 20) + Failure(source.Name, 20)
+                        + Failure(source.Name, 20, 1, "127.0.1.13") + Failure(source.Name, 22));
+                    collector.Stop();
+                    collector.Start();
+                    WaitForSync(collector, Start.AddMinutes(20));
+                    Assert.Equal(13, stored());
+                    collector.Stop();
+                    collector.Start();
+                    WaitForSync(collector, Start.AddMinutes(22));
+                    Assert.Equal(15, stored());
                 }
                 finally
                 {
                     collector.Stop();
                 }
+            });
+        }
+
+        [Fact]
+        public void ACollectorIsUpdatedByItsIdSoItsNameCanChange()
+        {
+            WithSource((source, log) =>
+            {
+                var row = Database.AddEventSourceCollector(source.Id, new EventCollectorDescription("dclogonscollector"));
+                Database.UpdateEventSourceCollector(source.Id, row.Id, new EventCollectorDescription("objectaccesscollector"));
+                Assert.Equal("objectaccesscollector", Database.GetEventSourceCollector(source.Id, row.Id).Name);
             });
         }
 
@@ -235,6 +258,22 @@ namespace Lanletec.Core.Server.Tests
                     configuration.DeleteFsObject(Database.GetFsObjects(source.Name).Single().Id);
                 }
             });
+        }
+
+        [Fact]
+        public void AConfigurationWithoutExcludesExcludesNoName()
+        {
+            var file = System.Configuration.ConfigurationManager.OpenExeConfiguration(System.Configuration.ConfigurationUserLevel.None).FilePath;
+            var text = File.ReadAllText(file);
+            try
+            {
+                File.WriteAllText(file, System.Text.RegularExpressions.Regex.Replace(text, "<add key=\"Excludes\"[^>]*>", ""));
+                Assert.Empty(new SettingsManager().Collectors.Single(x => x.Id == "objectaccesscollector").Excludes);
+            }
+            finally
+            {
+                File.WriteAllText(file, text);
+            }
         }
     }
 }

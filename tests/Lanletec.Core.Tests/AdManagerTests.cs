@@ -103,15 +103,23 @@ namespace Lanletec.Core.Tests
         [Fact]
         public void DcSearchGivesAnObjectSeenOnBothDcsOnce()
         {
-            var users = new AdManager(null).GetUsersByFilter("(objectClass=user)", null, SearchMethod.Dc);
+            IAdManager manager = new AdManager(null);
+            var users = manager.GetUsersByFilter("(objectClass=user)", null, SearchMethod.Dc);
 
             Assert.Equal(new[] { "erin", "frank", "hank" }, users.Select(x => x.Name).OrderBy(x => x));
+            Assert.Equal(Sid(2001), manager.GetUserByName("erin", SearchMethod.Dc).Sid);
+            Assert.Equal("frank", manager.GetUserBySid(new SecurityIdentifier(Sid(2002)), SearchMethod.Dc).Name);
+            Assert.Equal("hank", manager.GetUserByDn("CN=hank,CN=Users," + Domain, SearchMethod.Dc).Name);
         }
 
         [Fact]
         public void LockedUsersAreThoseLockedWithinTheLockoutDuration()
         {
             Assert.Equal(new[] { "erin" }, new AdManager(null).GetLockedUsers().Select(x => x.Name));
+
+            // Locked until an administrator unlocks them.
+            Write("-9223372036854775808");
+            Assert.Equal(new[] { "erin", "frank" }, new AdManager(null).GetLockedUsers().Select(x => x.Name).OrderBy(x => x));
         }
 
         [Fact]

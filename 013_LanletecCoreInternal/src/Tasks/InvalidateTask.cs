@@ -19,13 +19,15 @@ namespace Lanletec.Core.Internal.Tasks
 
         protected override void ExecuteImlp()
         {
-            // Also checks here because Cancel may run between Execute's check and this point.
+            // Also checks here because Cancel may run between Execute's check and this point. The
+            // target is read before the check, as Cancel sets the flag before it drops the target.
+            var invalidate = _invalidate;
             if (IsCanceled) return;
             try
             {
-                Logger.Debug("Trying to invalidate '{0}'", _invalidate.GetType());
-                _invalidate.Invalidate();
-                Logger.Debug("'{0}' invalidated", _invalidate.GetType());
+                Logger.Debug("Trying to invalidate '{0}'", invalidate.GetType());
+                invalidate.Invalidate();
+                Logger.Debug("'{0}' invalidated", invalidate.GetType());
             }
             catch (System.Exception e)
             {
