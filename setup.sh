@@ -7,7 +7,7 @@
 #   addresses, so that their names resolve both ways.
 set -e
 cd "$(dirname "$0")"
-port=${1:-$(sed -n 's/.*key="Port" value="\([0-9]*\)".*/\1/p' 027_LanletecCoreServer/App.config)}
+port=${1:-$(sed -n 's/.*key="Port" value="\([0-9]*\)".*/\1/p' Lanletec.Core.Server/App.config)}
 registered="$HOME/.config/.mono/httplistener/$port.cer"
 if [ ! -f "$registered" ]; then
     dir=$(mktemp -d)

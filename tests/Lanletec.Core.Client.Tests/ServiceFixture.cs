@@ -38,7 +38,7 @@ namespace Lanletec.Core.Client.Tests
                 Directory.CreateDirectory(Path.GetDirectoryName(copy));
                 File.Copy(file, copy);
             }
-            File.Copy(Path.Combine(Root, "027_LanletecCoreServer/Lanletec.db"), Path.Combine(Folder, "Lanletec.db"), true);
+            File.Copy(Path.Combine(Root, "Lanletec.Core.Server/Lanletec.db"), Path.Combine(Folder, "Lanletec.db"), true);
 
             IoC.Configure(new Configurator.Configurator());
             IoC.Get<IEventAggregator>().Subscribe(this);
