@@ -756,9 +756,7 @@ namespace Lanletec.Core.Server.Reports
         {
             Logger.Debug("Trying to get empty groups from AD");
 
-            var result = _adManager.GetGroupsByFilter("(&(objectCategory=group)(!(member=*)))", null, SearchMethod.GC);
-
-            return result;
+            return _adManager.GetGroupsByFilter("(&(objectCategory=group)(!(member=*)))", null, SearchMethod.GC);
         }
 
         private IEnumerable<AdObjectBase> GetGroupsWithoutManagers()
@@ -786,18 +784,14 @@ namespace Lanletec.Core.Server.Reports
         {
             Logger.Debug("Trying to get disabled users managers");
 
-            var result = _adManager.GetUsersByFilter("(&(objectCategory=person)(objectClass=user)(userAccountControl:1.2.840.113556.1.4.803:=2))", new[] { "LastLogonTimeStamp" }, SearchMethod.Domains);
-
-            return result;
+            return _adManager.GetUsersByFilter("(&(objectCategory=person)(objectClass=user)(userAccountControl:1.2.840.113556.1.4.803:=2))", new[] { "LastLogonTimeStamp" }, SearchMethod.Domains);
         }
 
         private IEnumerable<AdObjectBase> GetLockedOutUsers()
         {
             Logger.Debug("Trying to get locked out users managers");
 
-            var result = _adManager.GetLockedUsers();
-
-            return result;
+            return _adManager.GetLockedUsers();
         }
 
         private IEnumerable<AdObjectBase> GetGroupsNotChangedLastDays()
