@@ -14,13 +14,13 @@ namespace Lanletec.Core.Server.Administration
 
         protected override bool IsAuthorized(HttpActionContext actionContext)
         {
-            var i = Thread.CurrentPrincipal.Identity;
-            if (i == null && HttpContext.Current != null)
+            var identity = Thread.CurrentPrincipal.Identity;
+            if (identity == null && HttpContext.Current != null)
             {
                 Logger.Debug("Try to use current user identity");
-                i = HttpContext.Current.User.Identity;
+                identity = HttpContext.Current.User.Identity;
             }
-            if (i == null || !i.IsAuthenticated)
+            if (identity == null || !identity.IsAuthenticated)
             {
                 return false;
             }
