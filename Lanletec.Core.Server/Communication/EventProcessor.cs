@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Specialized;
 using System.Linq;
 using System.Runtime.Caching;
 using NLog;
@@ -42,7 +41,7 @@ namespace Lanletec.Core.Server.Communication
             // Entries expire the merge time plus the longest collector interval after their last
             // access, so a repeat read on the next pass still finds its event, and so does a
             // dropped repeat read again there (the sync time stays on the last stored event).
-            _mergeCache = new MemoryCacheWrapper<string, EventBase>("events merge cache", default(NameValueCollection)) { CacheItemPolicy = new CacheItemPolicy
+            _mergeCache = new MemoryCacheWrapper<string, EventBase>("events merge cache") { CacheItemPolicy = new CacheItemPolicy
                              
                                  {SlidingExpiration = _settingManager.CommonCollectorsSettings.MergeTime + _settingManager.Collectors.Max(x => x.Interval)
                              }
