@@ -83,9 +83,9 @@ namespace Lanletec.Core.Server.Database
 
         public static Persistent.FsObject ToPersistent(this FsObject fsObject)
         {
-            var iFsObject = new Persistent.FsObject();
-            Common.Utils.Update(fsObject, iFsObject);
-            return iFsObject;
+            var dbFsObject = new Persistent.FsObject();
+            Common.Utils.Update(fsObject, dbFsObject);
+            return dbFsObject;
         }
 
         public static ObjectAccessEvent ToInterchange(this Persistent.ObjectAccessEvent accessEvent)
