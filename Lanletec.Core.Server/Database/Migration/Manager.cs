@@ -44,10 +44,10 @@ namespace Lanletec.Core.Server.Database.Migration
                     if (ctx.Configurations != null)
                     {
                         Logger.Debug("Trying to read Configuration table");
-                        var configVersions = ctx.Configurations.FirstOrDefault(x => x.Name == "DbVersion");
-                        if (configVersions != null)
+                        var configVersion = ctx.Configurations.FirstOrDefault(x => x.Name == "DbVersion");
+                        if (configVersion != null)
                         {
-                            ver = Version.Parse(configVersions.Value);
+                            ver = Version.Parse(configVersion.Value);
                             Logger.Debug("Current version: {0}", ver);
                         }
                         else
