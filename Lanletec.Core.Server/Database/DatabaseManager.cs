@@ -354,7 +354,7 @@ namespace Lanletec.Core.Server.Database
                         // GetDcLogonEvents skips that flag whenever a base query is passed in. The
                         // flag counts only when it has a value and that value is true; null and
                         // false both use the unfiltered statement.
-                        var query = filter.NonBusinessHours.GetValueOrDefault() && filter.NonBusinessHours.HasValue
+                        var query = filter.NonBusinessHours == true
                                         ? @"select * from (select * from DcLogonEvents where NonBusinessHours = 1 order by Time asc) group by UserName"
                                         : @"select * from (select * from DcLogonEvents order by Time asc) group by UserName";
                         // The SQL result is wrapped as a queryable so the usual filters, ordering
@@ -387,7 +387,7 @@ namespace Lanletec.Core.Server.Database
                         // OnlyLastLogons counts only when it has a value and that value is true.
                         // When it is null or false, the base query stays null and the whole
                         // DcLogonEvents table is searched.
-                        if (filter.OnlyLastLogons.GetValueOrDefault() && filter.OnlyLastLogons.HasValue)
+                        if (filter.OnlyLastLogons == true)
                         {
                             queryBase = this.GetBaseQuery(filter);
                         }
@@ -431,7 +431,7 @@ namespace Lanletec.Core.Server.Database
 
                         // This uses the same rule as GetDcLogonEvents, so the count matches the
                         // total number of rows behind the paged results for the same filter.
-                        if (filter.OnlyLastLogons.GetValueOrDefault() && filter.OnlyLastLogons.HasValue)
+                        if (filter.OnlyLastLogons == true)
                         {
                             queryBase = this.GetBaseQuery(filter);
                         }
@@ -540,7 +540,7 @@ namespace Lanletec.Core.Server.Database
             if (baseQuery == null)
             {
                 // Only a true flag filters. False or null returns events from every hour.
-                if (filter.NonBusinessHours.GetValueOrDefault() && filter.NonBusinessHours.HasValue)
+                if (filter.NonBusinessHours == true)
                 {
                     query = query.Where(x => x.NonBusinessHours == filter.NonBusinessHours);
                 }
@@ -691,7 +691,7 @@ namespace Lanletec.Core.Server.Database
                 query = query.Where(x => (x.AccessMask & filter.AccessMask) != 0);
             }
 
-            if (filter.NonBusinessHours.GetValueOrDefault() && filter.NonBusinessHours.HasValue)
+            if (filter.NonBusinessHours == true)
             {
                 query = query.Where(x => x.NonBusinessHours == filter.NonBusinessHours);
             }
