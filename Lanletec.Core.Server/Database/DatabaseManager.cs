@@ -841,19 +841,19 @@ namespace Lanletec.Core.Server.Database
                         // object is added. Single throws when no row has the given id.
                         if (id >= 0)
                         {
-                            var obj = ctx.FsObjectsConfiguration.Single(x => x.Id == id);
+                            var fsObject = ctx.FsObjectsConfiguration.Single(x => x.Id == id);
 
                             // Server is stored lowercased so that the lowercased substring filter
                             // in GetFsObjects matches it. The server argument must not be null.
-                            obj.Server = server.ToLower();
-                            obj.Path = path;
-                            obj.LocalPath = localPath;
-                            obj.Type = type;
-                            obj.AuditRights = auditRights;
+                            fsObject.Server = server.ToLower();
+                            fsObject.Path = path;
+                            fsObject.LocalPath = localPath;
+                            fsObject.Type = type;
+                            fsObject.AuditRights = auditRights;
                             // An update clears the error and renews Verified, but leaves State as
                             // it was.
-                            obj.ErrorMessage = string.Empty;
-                            obj.Verified = DateTime.UtcNow;
+                            fsObject.ErrorMessage = string.Empty;
+                            fsObject.Verified = DateTime.UtcNow;
                         }
                         else
                         {
