@@ -279,7 +279,7 @@ namespace Lanletec.Core.Server.EventCollectors
 
             // 4779 gives no SID in EventModel, so the SID is taken from the user looked up by name
             // and is null if none is found.
-            var userBySid = _principalsManager.GetUserByName(model.AccountName);
+            var userByName = _principalsManager.GetUserByName(model.AccountName);
 
             var domainToUse = model.AccountDomain;
 
@@ -297,7 +297,7 @@ namespace Lanletec.Core.Server.EventCollectors
                 EventSourceId = EventSourceId,
                 Type = LogonEventType.Logoff,
                 Time = model.Time,
-                UserSid = userBySid?.Sid,
+                UserSid = userByName?.Sid,
                 UserName = model.AccountName,
                 UserDomain = domainToUse,
                 SourceComputerIp = sourceComputerIp,
