@@ -69,7 +69,7 @@ namespace CysaNor.Core.Server.EventCollectors
                 if (fullDomainName != null)
                     domain = fullDomainName;
             }
-            var result = new ObjectAccessEvent
+            return new ObjectAccessEvent
             {
                 EventSourceId = EventSourceId,
                 Time = ev.Time,
@@ -85,7 +85,6 @@ namespace CysaNor.Core.Server.EventCollectors
                 NonBusinessHours = ev.NonBuisenessHours,
                 IsSuccessful = true,
             };
-            return result;
         }
 
         protected override int[] GetEventIdsToCollect()
