@@ -18,9 +18,7 @@ namespace Lanletec.Core.Server.Communication
         public bool Process(EventBase message)
         {
             // The processor's boolean result is returned unchanged.
-            var response = _eventsProcessor.Process(message);
-
-            return response;
+            return _eventsProcessor.Process(message);
         }
 
     }
