@@ -175,8 +175,7 @@ namespace Lanletec.Core.Client
 
         public IEnumerable<AdObjectsReport> GetGroupsAndUsersReports()
         {
-            var reports = _networkConnector.Get<List<AdObjectsReport>>(ReportsApi, "GroupsAndUsers", null, null);
-            return reports;
+            return _networkConnector.Get<List<AdObjectsReport>>(ReportsApi, "GroupsAndUsers", null, null);
         }
 
         public void RebuildGroupsAndUsersReports()
