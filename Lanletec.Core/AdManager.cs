@@ -135,9 +135,7 @@ namespace Lanletec.Core
             // Lower-cased because stored NetBIOS names are lower-cased. A null argument throws
             // here.
             netbios = netbios.ToLower();
-            string domainName;
-            var connection = _dnsToNetbios.FirstOrDefault(x => x.Value == netbios);
-            domainName = connection.Key;
+            var domainName = _dnsToNetbios.FirstOrDefault(x => x.Value == netbios).Key;
             // On a miss, the Domain connections are built, which fills the map for every reachable
             // PDC, and then the lookup is tried once more. If the cache entry already exists,
             // nothing new is added and null is returned.
@@ -461,8 +459,7 @@ namespace Lanletec.Core
                     Logger.Trace("Trying to get PDC role for '{0}'", domain.Name);
                     // A domain whose PDC cannot be resolved is skipped and logged. It fails only
                     // if no domain yields a PDC.
-                    var controller = domain.PdcRoleOwner;
-                    servers.Add(controller.Name);
+                    servers.Add(domain.PdcRoleOwner.Name);
                 }
                 catch (Exception ex)
                 {
