@@ -270,11 +270,11 @@ namespace Lanletec.Core
                     {
                         foundItem.WhenChanged = item.WhenChanged;
                     }
-                    var userA = item as User;
-                    var userB = foundItem as User;
-                    if (userB != null && userA != null && userA.LastLogonTimeStamp > userB.LastLogonTimeStamp)
+                    var itemUser = item as User;
+                    var foundUser = foundItem as User;
+                    if (foundUser != null && itemUser != null && itemUser.LastLogonTimeStamp > foundUser.LastLogonTimeStamp)
                     {
-                        userB.LastLogonTimeStamp = userA.LastLogonTimeStamp;
+                        foundUser.LastLogonTimeStamp = itemUser.LastLogonTimeStamp;
                     }
                 };
             }
