@@ -245,11 +245,11 @@ namespace Lanletec.Core.Client.AdministrativeConsole.ViewModels
         {
             if (message.Task is GetFsObjectsConfigurationTask)
             {
-                HandleGetObjectAccessReportsTask(message);
+                HandleGetFsObjectsConfigurationTask(message);
             }
             else if (message.Task is GetFsObjectsConfigurationCountTask)
             {
-                HandleGetObjectAccessReportsCountTask(message);
+                HandleGetFsObjectsConfigurationCountTask(message);
             }
 
             if (message.Task is AddFsObjectsConfigurationTask)
@@ -447,7 +447,7 @@ namespace Lanletec.Core.Client.AdministrativeConsole.ViewModels
         
         #region Private Methods
 
-        private void HandleGetObjectAccessReportsTask(TaskMessage message)
+        private void HandleGetFsObjectsConfigurationTask(TaskMessage message)
         {
             var task = (GetFsObjectsConfigurationTask)message.Task;
             // A finished task with null Objects adds nothing; rows are only ever appended here,
@@ -458,7 +458,7 @@ namespace Lanletec.Core.Client.AdministrativeConsole.ViewModels
             }
         }
 
-        private void HandleGetObjectAccessReportsCountTask(TaskMessage message)
+        private void HandleGetFsObjectsConfigurationCountTask(TaskMessage message)
         {
             var task = (GetFsObjectsConfigurationCountTask)message.Task;
             // A cancelled count query leaves TotalCount as it was.
