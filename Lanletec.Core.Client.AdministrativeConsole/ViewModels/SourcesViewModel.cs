@@ -139,12 +139,12 @@ namespace Lanletec.Core.Client.AdministrativeConsole.ViewModels
             }
             else if (message.Task is AddFsObjectsConfigurationTask)
             {
-                HandleAddFsObjectsConfigurationTaskmessage(message);
+                HandleAddFsObjectsConfigurationTask(message);
             }
             this.NotifyOfPropertyChange(() => this.IsDataLoading);
         }
 
-        private void HandleAddFsObjectsConfigurationTaskmessage(TaskMessage message)
+        private void HandleAddFsObjectsConfigurationTask(TaskMessage message)
         {
             var task = (AddFsObjectsConfigurationTask)message.Task;
 
