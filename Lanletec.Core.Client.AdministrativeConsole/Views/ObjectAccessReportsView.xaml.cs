@@ -78,10 +78,10 @@ namespace Lanletec.Core.Client.AdministrativeConsole.Views
 
         private void OnUnloaded(object sender, RoutedEventArgs routedEventArgs)
         {
-            CloseAddSourceDialog();
+            CloseDetailsWindow();
         }
 
-        private void CloseAddSourceDialog()
+        private void CloseDetailsWindow()
         {
             if (_detailsWindow != null)
             {
@@ -197,7 +197,7 @@ namespace Lanletec.Core.Client.AdministrativeConsole.Views
         private void OpenDetails(ObjectAccessEvent accessEvent)
         {
             // Only one details window is kept, so the previous one is closed first.
-            CloseAddSourceDialog();
+            CloseDetailsWindow();
 
             var content = new ObjectAccessEventDetailsView(accessEvent);
             // A mask of exactly 0x80000 gets a window 300 high; every other mask gets 600.
