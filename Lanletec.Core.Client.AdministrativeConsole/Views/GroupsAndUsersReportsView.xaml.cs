@@ -33,7 +33,7 @@ namespace Lanletec.Core.Client.AdministrativeConsole.Views {
                 Filter = "CSV Files(*.csv)|*.csv|All(*.*)|*"
             };
             var result = dialog.ShowDialog();
-            if (result == true == true)
+            if (result == true)
                 _model.Export(dialog.FileName);
         }
 

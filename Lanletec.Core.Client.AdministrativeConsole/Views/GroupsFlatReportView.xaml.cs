@@ -181,7 +181,7 @@ namespace Lanletec.Core.Client.AdministrativeConsole.Views
             var result = saveFileDialog.ShowDialog();
             // ShowDialog returns null or false on cancel, so export runs only on a confirmed file
             // name.
-            if (result.GetValueOrDefault() && result.HasValue)
+            if (result == true)
             {
                 _model.Export(saveFileDialog.FileName);
             }
