@@ -16,8 +16,8 @@ namespace Lanletec.Core.Client.AdministrativeConsole.Views
 		{
 			// Licenses.html is expected next to the executing assembly, not in the working
 			// directory.
-			string currentDirectory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-			Licenses.Navigate(currentDirectory + "\\Licenses.html");
+			string assemblyDirectory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+			Licenses.Navigate(assemblyDirectory + "\\Licenses.html");
 		}
 	}
 }
