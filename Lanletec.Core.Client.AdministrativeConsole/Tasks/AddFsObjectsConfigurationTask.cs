@@ -12,7 +12,7 @@ namespace Lanletec.Core.Client.AdministrativeConsole.Tasks
 	/// </summary>
 	public class AddFsObjectsConfigurationTask : TaskBase
 	{
-		private new static readonly Logger Logger = LogManager.GetCurrentClassLogger();
+		private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
 		private readonly long _id;
 		private readonly string _path;
 		private readonly string _localPath;

@@ -14,7 +14,7 @@ namespace Lanletec.Core.Client.AdministrativeConsole.Tasks
 	    private readonly IServerManager _serverManager;
 	    private readonly EventSourceType _type;
 		
-		private static new readonly Logger Logger = LogManager.GetCurrentClassLogger();
+		private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
 
 		public AddUpdateEventSourceTask(IServerManager serverManager, string names, string[] collectors, EventSourceType type)
 		{

@@ -9,7 +9,7 @@ namespace Lanletec.Core.Client.AdministrativeConsole.Tasks
 {
 	public class ApplyAuditPermissionsTask : TaskBase
 	{
-		private new static readonly Logger Logger = LogManager.GetCurrentClassLogger();
+		private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
 		private readonly string _path;
 		private readonly string _acccount;
 		private readonly ObjectTypes _objectType;

@@ -18,7 +18,7 @@ namespace Lanletec.Core.Client.AdministrativeConsole.Tasks
 		private readonly IServerManager _serverManager;
 		private readonly AccessEventsFilter _filter;
 		private readonly IExportManager _exportManager;
-		private static new readonly Logger Logger = LogManager.GetCurrentClassLogger();
+		private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
 
 		public ExportObjectAccessEventsTask(IServerManager serverManager, AccessEventsFilter filter, IExportManager exportManager, string path)
 		{

@@ -6,7 +6,7 @@ namespace Lanletec.Core.Client.AdministrativeConsole.Tasks
 {
 	public class GetFsObjectsConfigurationCountTask : TaskBase
 	{
-		private new static readonly Logger Logger = LogManager.GetCurrentClassLogger();
+		private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
 
 		private readonly FsObjectConfigurationFilter _filter;
 		private readonly IServerManager _serverManager;
