@@ -38,8 +38,8 @@ namespace Lanletec.Core.Client.AdministrativeConsole.Tasks
 		{
 			try
 			{
-				// Any object type other than FsFolder is handled as a file.
-				if (_objectType == ObjectTypes.FsFolder)
+				// Any object type other than Folder is handled as a file.
+				if (_objectType == ObjectTypes.Folder)
 				{
 					if (_type == ApplyType.Apply)
 					{

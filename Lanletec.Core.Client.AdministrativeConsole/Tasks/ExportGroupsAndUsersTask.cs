@@ -77,7 +77,7 @@ namespace Lanletec.Core.Client.AdministrativeConsole.Tasks
 					case Type.Flat:
 						FillFromFlatReports((AdObjectsFlatReport)report, adObjects);
 						break;
-					case Type.Category:
+					case Type.Categorized:
 						FillFromCategorizedReports((AdObjectsCategorizedReport)report, adObjects);
 						break;
 					default:
