@@ -10,7 +10,7 @@ using Lanletec.Core.Internal.UiManager;
 
 namespace Lanletec.Core.Client.AdministrativeConsole {
 	public class Utils {
-		public static System.Windows.Media.Color ColorFromMediaColor(System.Drawing.Color clr) {
+		public static System.Windows.Media.Color ColorFromDrawingColor(System.Drawing.Color clr) {
 			return System.Windows.Media.Color.FromArgb(clr.A, clr.R, clr.G, clr.B);
 		}
 
