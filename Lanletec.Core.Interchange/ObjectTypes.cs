@@ -6,8 +6,6 @@ namespace Lanletec.Core.Interchange
     public enum ObjectTypes
     {
         File,
-        Folder,
-        // The name the callers use for the same type.
-        FsFolder = Folder
+        Folder
     }
 }

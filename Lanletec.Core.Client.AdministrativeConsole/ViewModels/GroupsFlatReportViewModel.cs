@@ -121,7 +121,7 @@ namespace Lanletec.Core.Client.AdministrativeConsole.ViewModels
                 // be the filtered copy.
                 return _taskManager.IsTaskRunning<GetGroupsReportTask>(x => x.Id == Id)
                        || _taskManager.IsTaskRunning<RebuildGroupsAndUsersReportTask>(x => x.Id == Id)
-                       || (Report != null && Report.State == State.Updating);
+                       || (Report != null && Report.State == State.InProgress);
             }
         }
 
@@ -207,7 +207,7 @@ namespace Lanletec.Core.Client.AdministrativeConsole.ViewModels
                 case Type.Flat:
                     FilterFlatReport((AdObjectsFlatReport)report);
                     break;
-                case Type.Categories:
+                case Type.Categorized:
                     FilterCategorizedReport((AdObjectsCategorizedReport)report);
                     break;
                 default:

@@ -24,7 +24,6 @@ namespace Lanletec.Core.Interchange.Reports
 
         // Names the callers use for the same states.
         Running = InProgress,
-        Updating = InProgress,
         Failed = Error
     }
 
@@ -32,11 +31,7 @@ namespace Lanletec.Core.Interchange.Reports
     {
         Flat,
 
-        Categorized,
-
-        // Names the callers use for the same type.
-        Category = Categorized,
-        Categories = Categorized
+        Categorized
     }
 
     /// <summary>
